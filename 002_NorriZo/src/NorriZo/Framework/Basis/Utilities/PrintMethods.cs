@@ -1,0 +1,60 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using System.ComponentModel;
+using System.IO;
+
+namespace NorriZo.Framework.Basis.Utilities
+{
+    public static class PrintMethods
+    {
+        public static void PrintFile(string Filename)
+        {
+            Process p = new Process();
+            bool bKilled = true;
+            FileInfo fi = null;
+            try
+            {
+                p.StartInfo.FileName = Filename;
+                fi = new FileInfo(Filename);
+                p.StartInfo.WorkingDirectory = fi.DirectoryName;
+                p.StartInfo.CreateNoWindow = true;
+                p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                p.StartInfo.Verb = "print";
+
+                Boolean bRunning = p.Start();
+
+                if (!p.HasExited)
+                {
+                    Boolean bInputIdle = p.WaitForInputIdle(25000);
+                }
+                for (int i = 1; bKilled && i <= 20; i++)
+                {
+                    Thread.Sleep(500);
+                    Boolean bExit = p.HasExited;
+                    if (!bExit)
+                        bKilled = !p.CloseMainWindow();
+                    else
+                    {
+                        if (bExit == true)
+                            bKilled = false;
+                    }
+                }
+                if (bKilled && !p.HasExited)
+                {
+                    p.Kill();
+                }
+                p.Dispose();
+            }
+            catch (Win32Exception w32exp)
+            {
+                int error = w32exp.NativeErrorCode;
+                if (error == 2)
+                {
+                    throw new FileNotFoundException();
+                }
+                throw w32exp;
+            }
+        }
+    }
+}
