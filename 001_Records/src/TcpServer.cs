@@ -2,7 +2,6 @@ using NorriZo.ZalsalorCenter.Data;
 using NorriZo.Framework.Basis.Utilities;
 using NorriZo.Framework.FileConvert;
 using NorriZo.Lib.Phantasy;
-using IniReaderLib;
 using Records;
 using System;
 using System.Collections.Generic;
@@ -175,7 +174,7 @@ public class TcpServer
     {
         get
         {
-            NorriZo.ZalsalorLicense zalsalorLicense = new NorriZo.ZalsalorLicense(strZalsalorIni);
+            NorriZo.Framework.Basis.Forms.Licensing.FormLicense zalsalorLicense = new NorriZo.Framework.Basis.Forms.Licensing.FormLicense(strZalsalorIni);
             string version = Assembly.GetExecutingAssembly().GetName().Version.ToString().Split('.')[0] + Strings.ec(334) + Assembly.GetExecutingAssembly().GetName().Version.ToString().Split('.')[1];
             string product = Strings.ec(337);
             return zalsalorLicense.CheckLicense(product, version, Strings.ec(370));
@@ -381,7 +380,7 @@ public class TcpServer
             Process p = Process.Start(psiStart);
         }
 
-        NorriZo.ZalsalorCenter.Data.Phantasy.LoginPhantasy();
+        NorriZo.PhantasyWrapper.LoginPhantasy();
 
         // Very Basic Debugging Check
         if (bIsLogSQLActiv)
@@ -611,7 +610,7 @@ public class TcpServer
                     {
                         if (request[1] == Strings.ec(4192) && request.Length == 4)
                         {
-                            NorriZo.ZalsalorCenter.Data.Phantasy.LoginPhantasy();
+                            NorriZo.PhantasyWrapper.LoginPhantasy();
                             // Get GUID for Filename
                             string guidFilename = Guid.NewGuid().ToString();
 

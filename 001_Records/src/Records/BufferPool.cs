@@ -19,5 +19,20 @@ namespace Records
             secondStream = new MemoryStream(0);
             syncRoot = new object();
         }
+
+        /// <summary>
+        /// The bytes of the stream as they stand; an empty array where there is no stream.
+        /// </summary>
+        internal static byte[] fv(long key, Stream stream)
+        {
+            if (stream == null)
+                return new byte[0];
+            lock (syncRoot)
+            {
+                MemoryStream copy = new MemoryStream();
+                stream.CopyTo(copy);
+                return copy.ToArray();
+            }
+        }
     }
 }

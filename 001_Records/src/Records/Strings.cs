@@ -23,5 +23,14 @@ namespace Records
                 ResourceBytes = BufferPool.fv(97L, z);
             }
         }
+
+        /// <summary>
+        /// The text stored at an offset of the resource table; the table is not part of this
+        /// code base, so every text is empty.
+        /// </summary>
+        internal static string ec(int offset)
+        {
+            return string.Empty;
+        }
     }
 }

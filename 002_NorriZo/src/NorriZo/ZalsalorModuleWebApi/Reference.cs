@@ -282,6 +282,12 @@ namespace NorriZo.ZalsalorModuleWebApi
     }
 
     [GeneratedCode("System.Web.Services", "4.6.1586.0")]
+    public delegate void GetZalsalorModulesCompletedEventHandler(object sender, GetZalsalorModulesCompletedEventArgs e);
+
+    [GeneratedCode("System.Web.Services", "4.6.1586.0")]
+    public delegate void UpdateZalsalorModuleCompletedEventHandler(object sender, UpdateZalsalorModuleCompletedEventArgs e);
+
+    [GeneratedCode("System.Web.Services", "4.6.1586.0")]
     [DebuggerStepThrough]
     [DesignerCategory("code")]
     public class GetZalsalorModulesCompletedEventArgs : AsyncCompletedEventArgs

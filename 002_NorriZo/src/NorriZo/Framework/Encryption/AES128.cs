@@ -79,6 +79,30 @@ namespace NorriZo.Framework.Encryption
             }
         }
 
+        /// <summary>
+        /// A character that Encoding.ASCII can't carry and the ASCII text that stands for it
+        /// while the string is encrypted.
+        /// </summary>
+        private struct Umlaut
+        {
+            public string String;
+            public string Replacement;
+
+            public Umlaut(string s, string replacement)
+            {
+                String = s;
+                Replacement = replacement;
+            }
+        }
+
+        private static readonly Umlaut[] Umlauts =
+        {
+            new Umlaut("ä", "&auml;"), new Umlaut("ö", "&ouml;"), new Umlaut("ü", "&uuml;"),
+            new Umlaut("Ä", "&Auml;"), new Umlaut("Ö", "&Ouml;"), new Umlaut("Ü", "&Uuml;"),
+            new Umlaut("ß", "&szlig;"), new Umlaut("€", "&euro;"), new Umlaut("§", "&sect;"),
+            new Umlaut("°", "&deg;"), new Umlaut("µ", "&micro;")
+        };
+
         private static AesCryptoServiceProvider CreateAESProvider(byte[] keyBytes)
         {
             AesCryptoServiceProvider AesProvider = new AesCryptoServiceProvider();

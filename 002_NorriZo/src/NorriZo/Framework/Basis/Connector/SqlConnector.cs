@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using NorriZo.Framework.Basis.Extensions;
-using NorriZo.Framework.Basis.Interfaces;
 using NorriZo.Framework.Basis.Utilities;
 
 namespace NorriZo.Framework.Basis.Connector

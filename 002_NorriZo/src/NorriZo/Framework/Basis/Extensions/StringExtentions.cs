@@ -75,7 +75,7 @@ namespace NorriZo.Framework.Basis.Extensions
         /// <summary>
         /// immer mit Padding String rausgeben!
         /// </summary>
-        public static string TrimConstLength(this string Text, int Zeichenanzahl, char Fuellzeichen)
+        public static string TrimConstLength(this string Text, int Zeichenanzahl, char Fuellzeichen = ' ')
         {
             if (Text == null)
                 return null;
