@@ -246,8 +246,9 @@ namespace SqlServerStandIn
                 }
                 catch (Exception e)
                 {
-                    Console.WriteLine("SqlServer: " + e.Message + " in: " + statement);
-                    t.Error(e is SqliteException && e.Message.Contains("no such table") ? 208 : 50000, e.Message, Server);
+                    string message = e.Message.Split('\n').Last();
+                    Console.WriteLine("SqlServer: " + message + " in: " + statement);
+                    t.Error(message.StartsWith("no such table") ? 208 : 50000, message, Server);
                     t.Done(done, More | Failed, 0, 0);
                     return false;
                 }
@@ -274,6 +275,26 @@ namespace SqlServerStandIn
                 t.Done(done, More, 0, 0);
                 return;
             }
+            m = Regex.Match(statement, @"^if\s+object_id\s*\(\s*N?'([^']*)'\s*\)\s+is\s+(not\s+)?null\s+((?:'[^']*'|[^'])*?)\s+else\s+(.*)$", Ci | RegexOptions.Singleline);
+            if (m.Success)
+            {
+                bool isNull = !Exists(Rewrite(m.Groups[1].Value));
+                Run(isNull != m.Groups[2].Success ? m.Groups[3].Value : m.Groups[4].Value, parameters, t, done);
+                return;
+            }
+            m = Regex.Match(statement, @"^exec(ute)?\s+sp_executesql\s+N?'((?:[^']|'')*)'\s*(,\s*N?'(?:[^']|'')*'\s*)?(,(.*))?$", Ci | RegexOptions.Singleline);
+            if (m.Success)
+            {
+                var inner = new Dictionary<string, object>();
+                foreach (Match a in Regex.Matches(m.Groups[5].Value, @"(@\w+)\s*=\s*(@\w+|N?'(?:[^']|'')*'|[^,\s]+)"))
+                {
+                    string v = a.Groups[2].Value;
+                    inner[a.Groups[1].Value] = v.StartsWith("@") ? (parameters.ContainsKey(v) ? parameters[v] : null)
+                        : Regex.Replace(v, @"^N?'|'$", "").Replace("''", "'");
+                }
+                foreach (string s in Split(m.Groups[2].Value.Replace("''", "'"))) Run(s, inner, t, done);
+                return;
+            }
             string sql = Rewrite(statement);
             if (Regex.IsMatch(sql, @"\bsysdatabases\b", Ci)) FillDatabases();
             using (var cmd = new SqliteCommand(sql, _db))
@@ -293,6 +314,18 @@ namespace SqlServerStandIn
                     int command = !m.Success ? 0 : m.Value.ToLower() == "insert" ? 0xC3 : m.Value.ToLower() == "delete" ? 0xC4 : 0xC5;
                     t.Done(done, More | (m.Success && !_noCount ? Count : 0), command, m.Success ? reader.RecordsAffected : 0);
                 }
+            }
+        }
+
+        /// <summary>Whether a table (or the database list) of that name exists, for OBJECT_ID.</summary>
+        bool Exists(string name)
+        {
+            name = name.Trim('[', ']');
+            if (name.Equals("sysdatabases", StringComparison.OrdinalIgnoreCase)) return true;
+            using (var cmd = new SqliteCommand("SELECT COUNT(*) FROM sqlite_master WHERE name = @n COLLATE NOCASE", _db))
+            {
+                cmd.Parameters.Add(new SqliteParameter("@n", name));
+                return Convert.ToInt32(cmd.ExecuteScalar()) > 0;
             }
         }
 
@@ -339,7 +372,7 @@ namespace SqlServerStandIn
             }
             catch (FormatException)
             {
-                return Encoding.UTF8.GetString((byte[])reader.GetValue(i));
+                return reader.GetString(i);
             }
         }
 

@@ -506,7 +506,7 @@ namespace NorriZo
             if (sTpath.Substring(sTpath.Length - 1) != "\\") sB.Append("\\");
             if (aktNr.Length >= 8)
             {
-                return sB.ToString() + aktNr.Substring(6, 2) + "\\" + aktNr.Substring(3, 2) + "\\";
+                return sB.ToString() + aktNr.Substring(8, 2) + "\\" + aktNr.Substring(3, 2) + "\\";
             }
             else
             {
@@ -604,7 +604,7 @@ namespace NorriZo
             string testInstance = !string.IsNullOrEmpty(instance) ? instance : DatevDBInstance;
 
             string DBName = GetDBName();
-            if (DBName.IndexOf("\\") < 1)
+            if (DBName.IndexOf("\\") > 0)
             {
                 if (DBName.IndexOf("tcp:") >= 0)
                 {

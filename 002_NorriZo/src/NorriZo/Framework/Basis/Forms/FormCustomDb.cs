@@ -116,7 +116,7 @@ namespace NorriZo.Framework.Basis.Forms
         {
             get
             {
-                string format = "Server={0}\\{1};User ID={2};Password={3};IntegratedSecurity={4}";
+                string format = "Server={0}\\{1};Database={2};User ID={3};Password={4};Integrated Security={5}";
                 return string.Format(format, new object[] { dbServerNameTextBox.Text, instanceNameTextBox.Text, dbNameTextBox.Text, userIdTextBox.Text, passwordTextBox.Text, useIntegratedSecurityCheckBox.Checked.ToString() });
             }
         }
