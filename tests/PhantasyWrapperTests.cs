@@ -15,6 +15,7 @@ namespace NorriZo.Tests
         private const string Header = "FTCI_ARTBUCHUNG;FTCI_BRT_ID;FTCD_DATUM;FTCS_AUFBUCH;FTCD_ZINS;FTCD_ERHOEH_FF;FTCD_FORD_FF;FTCD_DISKONTIERUNG;FTCD_ZINS_HF;FTCD_ERHOEH_FF_NF;FTCD_ZINS_NF;FTCD_KZINS_BIS;FTCD_FORD_FF_NF;FTCI_BURO_NR";
         private static readonly DateTime Calculation = new DateTime(2023, 6, 30);
         private readonly string dir;
+        private readonly string before = Environment.GetEnvironmentVariable("PHANTASY_STANDIN_DIR");
 
         public PhantasyWrapperTests()
         {
@@ -25,7 +26,7 @@ namespace NorriZo.Tests
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("PHANTASY_STANDIN_DIR", null);
+            Environment.SetEnvironmentVariable("PHANTASY_STANDIN_DIR", before);
             Directory.Delete(dir, true);
         }
 

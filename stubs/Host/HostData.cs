@@ -13,8 +13,8 @@ namespace Akte
     internal static class HostData
     {
         /// <summary>
-        /// The full path of a file in the data folder; throws when the folder is not set, as the
-        /// automation objects can't be reached without their host.
+        /// The full path of a file in the data folder, to write or open; throws when the folder is
+        /// not set, as the automation objects can't be reached without their host.
         /// </summary>
         public static string PathOf(string file)
         {
@@ -26,10 +26,13 @@ namespace Akte
             return Path.Combine(dir, file);
         }
 
+        /// <summary>
+        /// The file's text; empty when it or the folder is missing (a host that holds nothing).
+        /// </summary>
         public static string ReadText(string file)
         {
-            string path = PathOf(file);
-            return File.Exists(path) ? File.ReadAllText(path).Trim() : "";
+            string path = Found(file);
+            return path != null ? File.ReadAllText(path).Trim() : "";
         }
 
         /// <summary>
@@ -37,13 +40,19 @@ namespace Akte
         /// </summary>
         public static string Value(string file, string key)
         {
-            string path = PathOf(file);
-            if (!File.Exists(path))
+            string path = Found(file);
+            if (path == null)
             {
                 return "";
             }
             string line = File.ReadAllLines(path).FirstOrDefault(l => l.StartsWith(key + "="));
             return line == null ? "" : line.Substring(key.Length + 1);
+        }
+
+        private static string Found(string file)
+        {
+            string dir = Environment.GetEnvironmentVariable("PHANTASY_STANDIN_DIR");
+            return !string.IsNullOrEmpty(dir) && File.Exists(Path.Combine(dir, file)) ? Path.Combine(dir, file) : null;
         }
 
         public static void Append(string file, string line)

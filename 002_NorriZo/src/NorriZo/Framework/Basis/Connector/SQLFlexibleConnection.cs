@@ -191,7 +191,7 @@ namespace NorriZo.Framework.Basis.Connector
                     case true:
                         // A bigint result is cast to int in an unchecked context, so values
                         // outside the int range wrap around.
-                        return returnValue.GetType().Name == "Int32" ? -1 : returnValue.GetType().Name == "Int64" ? (int)(Int64)returnValue : (int)returnValue;
+                        return returnValue.GetType().Name == "Int32" ? (int)returnValue : returnValue.GetType().Name == "Int64" ? (int)(Int64)returnValue : (int)returnValue;
                     default:
                         return 0;
                 }
