@@ -19,7 +19,7 @@ mono stubs/SqlServer/bin/Debug/SqlServer.exe 14330 "$work/sql" > "$work/sql.log"
 export STANDIN_MODULES_FILE="$work/modules.xml"
 sleep 2
 set +e
-mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Debug/Tests.dll -parallel none | tee "$work/xunit.log"
+mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Debug/Tests.dll -parallel none -noshadow | tee "$work/xunit.log"
 status=${PIPESTATUS[0]}
 sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\).*/\1 \2 \3/p' "$work/xunit.log" | tail -1 | while read -r total errors failed; do
     echo "$((total - failed)) passed, $((failed + errors)) failed"

@@ -1,10 +1,10 @@
 using System;
-using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using NorriZo.Framework.Basis.Connector;
@@ -21,16 +21,26 @@ namespace NorriZo.Tests
     public class ModuleWebTests
     {
         private const string ServiceSetting = "Basis_ZalsalorModuleWebApi_ZalsalorModuleService";
+        private const string NoNews = "No compatible NEWS found";
+
+        /// <summary>
+        /// Mono's Application.ProductName/ProductVersion, called from NorriZo's code under the
+        /// runner (no entry assembly), are NorriZo's own product and informational version.
+        /// </summary>
+        private static readonly string Product = typeof(FormInfo).Assembly.GetCustomAttribute<AssemblyProductAttribute>().Product;
+        private static readonly string Version = typeof(FormInfo).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion;
+
         private readonly string file = Environment.GetEnvironmentVariable("STANDIN_MODULES_FILE");
 
         /// <summary>
-        /// Mono's settings provider reads the runner's config, not Tests.dll.config: the service URL
-        /// is taken from the test config's applicationSettings section.
+        /// Under the runner, Mono's settings provider does not read Tests.dll.config: the service URL
+        /// is taken from that file (app.config) by hand.
         /// </summary>
         public ModuleWebTests()
         {
-            ClientSettingsSection section = (ClientSettingsSection)ConfigurationManager.GetSection("applicationSettings/NorriZo.Properties.Settings");
-            Properties.Settings.Default[ServiceSetting] = section.Settings.Get(ServiceSetting).Value.ValueXml.InnerText;
+            XmlDocument config = new XmlDocument();
+            config.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+            Properties.Settings.Default[ServiceSetting] = config.SelectSingleNode("//setting[@name='" + ServiceSetting + "']/value").InnerText;
         }
 
         /// <summary>
@@ -111,31 +121,29 @@ namespace NorriZo.Tests
         [InlineData(false)]
         public void FormInfo_ShowsUpdateButtonOnlyForNewerVersion(bool newer)
         {
-            string version = Application.ProductVersion;
-            WriteModules(new[] { Application.ProductName, newer ? (int.Parse(version.Split('.')[0]) + 1) + ".0" : version, "" });
+            WriteModules(new[] { Product, newer ? (int.Parse(Version.Split('.')[0]) + 1) + ".0" : Version, "" });
 
             using (FormInfo form = new FormInfo())
             {
                 form.Show();
                 Control button = form.Controls.Find("buttonStartMSInstaller", true).Single();
                 Control label = form.Controls.Find("labelNoNews", true).Single();
-                string waiting = label.Text;
                 Stopwatch watch = Stopwatch.StartNew();
-                while (!button.Visible && label.Text == waiting && watch.ElapsedMilliseconds < 10000)
+                while (!button.Visible && label.Text != NoNews && watch.ElapsedMilliseconds < 10000)
                 {
                     Application.DoEvents();
                     System.Threading.Thread.Sleep(20);
                 }
 
                 Assert.Equal(newer, button.Visible);
-                Assert.Equal(!newer, label.Visible);
+                Assert.Equal(!newer, label.Visible && label.Text == NoNews);
             }
         }
 
         [Fact]
         public void FormUpdateNews_ShowsTheProductsChangeLog()
         {
-            WriteModules(new[] { "Other", "5.0", "not this" }, new[] { Application.ProductName, "99.1", "Faster search" });
+            WriteModules(new[] { "Other", "5.0", "not this" }, new[] { Product, "99.1", "Faster search" });
 
             using (FormUpdateNews form = new FormUpdateNews())
             {

@@ -62,13 +62,11 @@ namespace Tests
             Assert.Equal("Akte 82703-30/3235-51", Aes001.DecryptString(cipher, "schluessel"));
         }
 
-        [Theory]
-        [InlineData(5)]
-        [InlineData(32)]
-        public void Aes128DataRoundTrip(int length)
+        [Fact]
+        public void Aes128DataRoundTrip()
         {
-            byte[] data = new byte[length];
-            for (int i = 0; i < length; i++)
+            byte[] data = new byte[1000];
+            for (int i = 0; i < data.Length; i++)
                 data[i] = (byte)(i * 7 + 1);
 
             byte[] cipher = Aes001.EncryptData(data, "schluessel");

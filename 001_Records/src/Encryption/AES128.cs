@@ -112,6 +112,7 @@ namespace Encryption
                         byte[] decryptedBytes = new byte[memoryStream.Length];
                         int decryptedByteCount = cryptoStream.Read(decryptedBytes,
                        0, decryptedBytes.Length);
+                        Array.Resize(ref decryptedBytes, decryptedByteCount);
 
                         return decryptedBytes;
                     }

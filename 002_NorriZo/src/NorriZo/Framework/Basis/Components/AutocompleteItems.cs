@@ -11,8 +11,8 @@ namespace NorriZo.Framework.Basis.Components
 	{
 		public SnippetAutocompleteItem(string snippet)
 		{
-			// The ^ marks are stripped from Text, so the tooltip and inserted text show none.
-			Text = snippet.Replace(@"^", "");
+			// The ^ mark stays in Text: OnSelected puts the caret there and removes it.
+			Text = snippet;
 			this.ToolTipTitle = @"Snippet:";
 			this.ToolTipText = Text;
 		}

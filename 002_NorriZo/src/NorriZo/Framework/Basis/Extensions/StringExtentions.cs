@@ -45,7 +45,7 @@ namespace NorriZo.Framework.Basis.Extensions
         {
             double i = dDefault;
 
-            if (double.TryParse(s.Trim().Replace(',', '.'), out i))
+            if (double.TryParse(s.Trim().Replace(',', '.'), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out i))
                 return i;
 
             return dDefault;
@@ -216,7 +216,7 @@ namespace NorriZo.Framework.Basis.Extensions
 
                 // Insert the new text.
                 source = source.Insert(index, newString);
-                index = source.IndexOf(oldString, comp);
+                index = source.IndexOf(oldString, index + newString.Length, comp);
                 bFound = index >= 0;
             }
 

@@ -111,7 +111,7 @@ namespace NorriZo.Framework.Basis.Forms
             }
         }
 
-        /// <summary> gibt den ConnectionString im Format "Server={0}\\{1};User ID={2};Password={3};IntegratedSecurity={4}";  zurück </summary> 
+        /// <summary> gibt den ConnectionString im Format "Server={0}\\{1};Database={2};User ID={3};Password={4};Integrated Security={5}";  zurück </summary> 
         public string ConnectionString
         {
             get
