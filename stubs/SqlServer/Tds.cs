@@ -1,7 +1,6 @@
 // Stand-in for SQL Server's wire layer: the TDS 7.4 packets and tokens (MS-TDS) that the
 // managed System.Data.SqlClient reads and writes, nothing more.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Text;
 
@@ -89,7 +88,6 @@ namespace SqlServerStandIn
         public byte[] Bytes(int n) { var b = new byte[n]; Buffer.BlockCopy(Data, Pos, b, 0, n); Pos += n; return b; }
         public string Unicode(int chars) { Pos += chars * 2; return Encoding.Unicode.GetString(Data, Pos - chars * 2, chars * 2); }
         public string BVarChar() { return Unicode(Byte()); }
-        public string USVarChar() { return Unicode(UShort()); }
 
         /// <summary>Skips the ALL_HEADERS block that starts SQL batch, RPC and transaction requests.</summary>
         public void SkipAllHeaders() { int total = BitConverter.ToInt32(Data, Pos); Pos += total; }
