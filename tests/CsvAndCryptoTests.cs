@@ -15,7 +15,7 @@ namespace Tests
     /// </summary>
     public class CsvAndCryptoTests : IDisposable
     {
-        private const string Csv = "Name,Ort,Betrag\r\nMüller,\"Bonn, Rhein\",12\r\n\"Sa\"\"ge\",\"Köln\nSüd\"\r\n";
+        private const string Csv = "Name,Ort,Betrag\r\nMüller,\"Bonn, Rhein\",12\r\n\r\n\"Sa\"\"ge\",\"Köln\nSüd\"\r\n\r\n";
 
         private readonly string _file = Path.GetTempFileName();
 
@@ -92,7 +92,7 @@ namespace Tests
         [Fact]
         public void EncryptWithNumberRoundTripsAndLeavesOtherCharactersAlone()
         {
-            string text = "Kennwort {42} für ~Zugang";
+            string text = "Kennwort {42} für ~Zugang zur Kanzlei";
 
             string coded = text.Encrypt(4711, false);
 

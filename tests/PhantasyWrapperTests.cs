@@ -141,16 +141,19 @@ namespace NorriZo.Tests
             var ini = new IniReader(Path.Combine(dir, PhantasyWrapper.INI_FILE)) { Section = "ODBC" };
 
             Assert.Equal("sa", PhantasyWrapper.ODBC_ACCOUNT);
-            Assert.NotEqual("sa", ini.ReadString("Account"));
+            Assert.NotEqual("sa", ini.ReadString("Account_CryptKey"));
             Assert.Equal(new[] { "inst", "dbhost", "INST" }, new[] { PhantasyWrapper.ODBC_INSTANCE, PhantasyWrapper.ODBC_SERVER, PhantasyWrapper.GetDBInstance() });
             // The database falls back to the host's name until the INI names one.
             Assert.Equal("HOSTDB", PhantasyWrapper.ODBC_DATABASE);
             ini.Write("Database", "Akten");
             Assert.Equal("Akten", PhantasyWrapper.ODBC_DATABASE);
-            // Account_CryptKey wins over Account; the password is kept under Account.
-            ini.Write("Account_CryptKey", "admin".Encrypt(312211, false));
+            // The account is kept under Account_CryptKey, the password under Account.
+            PhantasyWrapper.ODBC_ACCOUNT = "admin";
             PhantasyWrapper.ODBC_PASSWORD = "geheim";
             Assert.Equal(new[] { "admin", "geheim" }, new[] { PhantasyWrapper.ODBC_ACCOUNT, PhantasyWrapper.ODBC_PASSWORD });
+            // Without Account_CryptKey the account is read from Account.
+            ini.Write("Account_CryptKey", "");
+            Assert.Equal("geheim", PhantasyWrapper.ODBC_ACCOUNT);
         }
 
         [Fact]

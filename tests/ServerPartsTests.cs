@@ -10,6 +10,7 @@ using NorriZo.Framework.Basis.Forms.ExceptionMessenger;
 using NorriZo.Framework.Basis.Utilities;
 using NorriZo.Framework.FileConvert;
 using NorriZo.ZalsalorCenter.Data;
+using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using Records;
 using Xunit;
@@ -87,20 +88,60 @@ public class ServerPartsTests : IDisposable
     {
         string tiffFolder = Path.Combine(folder, "scan");
         Directory.CreateDirectory(tiffFolder);
-        foreach (string name in new[] { "b.tif", "a.tiff", "c.tif" })
+        foreach (string name in new[] { "b.tif", "c.tif" })
         {
             using (Bitmap page = new Bitmap(40, 60))
                 page.Save(Path.Combine(tiffFolder, name), ImageFormat.Tiff);
         }
+        WriteGrayTiff(Path.Combine(tiffFolder, "a.tiff"), 600, 300, 300);
         File.WriteAllText(Path.Combine(tiffFolder, "note.txt"), "not a page");
 
         string single = Path.Combine(folder, "single.pdf");
         ConvertToPdf.Tiff2Pdf(Path.Combine(tiffFolder, "a.tiff"), single);
-        Assert.Equal(1, PdfReader.Open(single, PdfDocumentOpenMode.Import).PageCount);
+        PdfDocument read = PdfReader.Open(single, PdfDocumentOpenMode.Import);
+        Assert.Equal(1, read.PageCount);
+        Assert.Equal(144, read.Pages[0].Width.Point, 1);
+        Assert.Equal(72, read.Pages[0].Height.Point, 1);
+
+        // A folder without a page gives no file for the server to send.
+        string empty = Path.Combine(folder, "empty.pdf");
+        Assert.ThrowsAny<Exception>(() => ConvertToPdf.CombineTiff2Pdf(folder, empty));
+        Assert.False(File.Exists(empty));
 
         string combined = Path.Combine(folder, "combined.pdf");
         ConvertToPdf.CombineTiff2Pdf(tiffFolder, combined);
         Assert.Equal(3, PdfReader.Open(combined, PdfDocumentOpenMode.Import).PageCount);
+    }
+
+    /// <summary>
+    /// A white one-page TIFF that states its resolution (Mono's Bitmap.Save writes none).
+    /// </summary>
+    private static void WriteGrayTiff(string file, int width, int height, int dpi)
+    {
+        int pixels = width * height, resolutions = 8 + pixels, directory = resolutions + 16;
+        int[][] tags =
+        {
+            new[] { 256, 3, width }, new[] { 257, 3, height }, new[] { 258, 3, 8 }, new[] { 259, 3, 1 },
+            new[] { 262, 3, 1 }, new[] { 273, 4, 8 }, new[] { 277, 3, 1 }, new[] { 278, 3, height },
+            new[] { 279, 4, pixels }, new[] { 282, 5, resolutions }, new[] { 283, 5, resolutions + 8 }, new[] { 296, 3, 2 }
+        };
+        using (BinaryWriter writer = new BinaryWriter(File.Create(file)))
+        {
+            writer.Write(new byte[] { (byte)'I', (byte)'I', 42, 0 });
+            writer.Write(directory);
+            writer.Write(Enumerable.Repeat((byte)255, pixels).ToArray());
+            foreach (int value in new[] { dpi, 1, dpi, 1 })
+                writer.Write(value);
+            writer.Write((short)tags.Length);
+            foreach (int[] tag in tags)
+            {
+                writer.Write((short)tag[0]);
+                writer.Write((short)tag[1]);
+                writer.Write(1);
+                writer.Write(tag[2]);
+            }
+            writer.Write(0);
+        }
     }
 
     [Fact]

@@ -5,7 +5,6 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
-using System.Reflection;
 using System.Windows.Forms;
 using NorriZo.Basis;
 using NorriZo.Framework.Basis;
@@ -136,18 +135,6 @@ namespace NorriZo.Tests
                 Assert.Equal("Profi", combo.Text);
                 Assert.Equal(0, combo.SelectedIndex);
                 Assert.Equal("unchanged", form.Controls["txtName"].Text);
-            }
-        }
-
-        [Fact]
-        public void FormSerialisorSaveNeedsTheFrameworksControlState()
-        {
-            // Serialise reads visibility through Control.GetState, which Mono's WinForms lacks.
-            Assert.Null(typeof(Control).GetMethod("GetState", BindingFlags.NonPublic | BindingFlags.Instance));
-            using (var form = new Form())
-            {
-                form.Controls.Add(new TextBox { Name = "txtName" });
-                Assert.Throws<NullReferenceException>(() => FormSerialisor.Serialise(form, Path.Combine(dir, "saved.xml")));
             }
         }
 

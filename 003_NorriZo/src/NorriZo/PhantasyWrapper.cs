@@ -112,7 +112,7 @@ namespace NorriZo
 
         /// <summary>
         /// The encrypted key Account_CryptKey is used first and Account only when it is empty. The
-        /// setter always writes Account.
+        /// setter writes Account_CryptKey.
         /// </summary>
         public static string ODBC_ACCOUNT
         {
@@ -136,7 +136,7 @@ namespace NorriZo
             set
             {
                 var ini = new IniReader(GetDBPath() + INI_FILE) { Section = "ODBC" };
-                ini.Write("Account", value.Encrypt(312211, false));
+                ini.Write("Account_CryptKey", value.Encrypt(312211, false));
             }
         }
 

@@ -33,6 +33,8 @@ namespace NorriZo.Framework.FileConvert
             {
                 foreach (string tiffFile in Directory.GetFiles(folder).Where(IsTiff).OrderBy(f => f))
                     AddTiff(document, tiffFile);
+                if (document.PageCount == 0)
+                    throw new FileNotFoundException("No TIFF file in " + folder);
                 document.Save(pdfFile);
             }
         }
@@ -58,11 +60,15 @@ namespace NorriZo.Framework.FileConvert
                         png.Position = 0;
                         using (XImage image = XImage.FromStream(png))
                         {
+                            // The PNG loses the resolution, so the page is sized from the TIFF page's own;
+                            // a page without one is taken as 72 dpi.
+                            double width = tiff.Width * 72.0 / (tiff.HorizontalResolution > 0 ? tiff.HorizontalResolution : 72);
+                            double height = tiff.Height * 72.0 / (tiff.VerticalResolution > 0 ? tiff.VerticalResolution : 72);
                             PdfPage page = document.AddPage();
-                            page.Width = XUnit.FromPoint(image.PointWidth);
-                            page.Height = XUnit.FromPoint(image.PointHeight);
+                            page.Width = XUnit.FromPoint(width);
+                            page.Height = XUnit.FromPoint(height);
                             using (XGraphics graphics = XGraphics.FromPdfPage(page))
-                                graphics.DrawImage(image, 0, 0, image.PointWidth, image.PointHeight);
+                                graphics.DrawImage(image, 0, 0, width, height);
                         }
                     }
                 }

@@ -175,7 +175,7 @@ namespace NorriZo.Framework.Basis.Extensions
 
                     if (ascii < 32 || ascii > 122)
                     {
-                        ascii = ascii - (offset * 90);
+                        ascii = ascii - (offset * 91);
                     }
                 }
                 sReturn = sReturn + ((char)ascii).ToString();

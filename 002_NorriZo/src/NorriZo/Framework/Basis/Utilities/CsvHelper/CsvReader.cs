@@ -44,10 +44,12 @@ namespace NorriZo.Framework.Basis.Utilities.CsvHelper
         public int? FieldCount { get; private set; }
 
         /// <summary>
-        /// Reads the next record into Fields; false at the end of the input.
+        /// Reads the next record into Fields, skipping blank lines; false at the end of the input.
         /// </summary>
         public bool ReadNextRecord()
         {
+            while (reader.Peek() == '\r' || reader.Peek() == '\n')
+                reader.Read();
             if (reader.Peek() < 0)
                 return false;
 
