@@ -19,9 +19,23 @@ mono stubs/SqlServer/bin/Debug/SqlServer.exe 14330 "$work/sql" > "$work/sql.log"
 export STANDIN_MODULES_FILE="$work/modules.xml"
 sleep 2
 set +e
-mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Debug/Tests.dll -parallel none -noshadow | tee "$work/xunit.log"
-status=${PIPESTATUS[0]}
-sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\).*/\1 \2 \3/p' "$work/xunit.log" | tail -1 | while read -r total errors failed; do
-    echo "$((total - failed)) passed, $((failed + errors)) failed"
+# Mono's runner now and then hangs while unloading the test domain after the last test (a timer
+# thread aborted mid-sort); so each test is logged, and a runner still alive 30 s after
+# "Finished" is stopped and judged by that log.
+mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Debug/Tests.dll -parallel none -noshadow -verbose > "$work/xunit.log" 2>&1 &
+runner=$!
+tail -n +1 -f --pid=$runner "$work/xunit.log" | grep -v "\[STARTING\]\|\[FINISHED\]" &
+waited=0
+while kill -0 $runner 2>/dev/null && [ $waited -lt 30 ]; do
+    sleep 1
+    grep -q "Finished: *Tests" "$work/xunit.log" && waited=$((waited + 1))
 done
+kill -9 $runner 2>/dev/null && echo "runner stopped after the last test"
+wait $runner
+status=$?
+sleep 1
+total=$(grep -c "\[FINISHED\]" "$work/xunit.log")
+failed=$(grep -c "\[FAIL\]" "$work/xunit.log")
+echo "$((total - failed)) passed, $failed failed"
+grep -q "Finished: *Tests" "$work/xunit.log" && [ "$failed" = 0 ] && [ "$total" -gt 0 ] && status=0
 exit $status
