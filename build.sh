@@ -22,6 +22,7 @@ set +e
 # Mono's runner now and then hangs while unloading the test domain after the last test (a timer
 # thread aborted mid-sort); so each test is logged, and a runner still alive 30 s after
 # "Finished" is stopped and judged by that log.
+: > "$work/xunit.log"
 mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Debug/Tests.dll -parallel none -noshadow -verbose > "$work/xunit.log" 2>&1 &
 runner=$!
 tail -n +1 -f --pid=$runner "$work/xunit.log" | grep -v "\[STARTING\]\|\[FINISHED\]" &
