@@ -85,7 +85,7 @@ namespace NorriZo.Tests
         [Fact]
         public void LangtextSqlQuotesTextAndLineBreaks()
         {
-            Assert.Equal("EXEC dbo.LT_ALTA_Text_Save @TEXT='Meier''s' + CHAR(13) + 'Akte', @ID=5, @REGISTER=2, @STANDORTO=1;",
+            Assert.Equal("EXEC dbo.LT_ALTA_Text_Save @TEXT='Meier''s\rAkte', @ID=5, @REGISTER=2, @STANDORTO=1;",
                 Functions.langtextSQLForText("Meier's" + Environment.NewLine + "Akte", 5, 2, 1));
             Assert.Equal("EXEC dbo.LT_ALTA_Text_Save @TEXT='x', @ID=7, @REGISTER=0, @STANDORTO=0;", Functions.langtextSQLForText("x", 7));
             Assert.Null(Functions.langtextSQLForText("", 7));
@@ -166,12 +166,14 @@ namespace NorriZo.Tests
             Assert.Equal(configBefore, AppDomain.CurrentDomain.GetData("APP_CONFIG_FILE"));
         }
 
-        [Fact]
-        public void RunOnceMergesTheDatevBlockOfTheCurrentConfig()
+        [Theory]
+        [InlineData("{0}")]
+        [InlineData("<configuration><appSettings />{0}</configuration>")]
+        public void RunOnceMergesTheDatevBlockOfTheCurrentConfig(string config)
         {
             string block = Path.Combine(dir, "block.config");
-            File.WriteAllText(block, "<?xml version=\"1.0\"?><datev.block><connectionStrings><add name=\"Datev\" connectionString=\"Server=127.0.0.1\" />"
-                + "</connectionStrings></datev.block>");
+            File.WriteAllText(block, "<?xml version=\"1.0\"?>" + string.Format(config, "<datev.block><connectionStrings><add name=\"Datev\" connectionString=\"Server=127.0.0.1\" />"
+                + "</connectionStrings></datev.block>"));
 
             var appData = (string)InHost(RunOnceInHost, block);
 

@@ -93,6 +93,10 @@ namespace NorriZo.Tests
             Assert.Equal("SELECT a FROM t", "Select a From t".Replace("select", "SELECT", StringComparison.OrdinalIgnoreCase)
                 .Replace("from", "FROM", StringComparison.OrdinalIgnoreCase));
             Assert.Equal("aa", "a".Replace("a", "aa", StringComparison.Ordinal));
+            // An empty old text is not replaced.
+            var empty = System.Threading.Tasks.Task.Run(() => "a-A".Replace("", "x", StringComparison.Ordinal));
+            Assert.True(empty.Wait(5000));
+            Assert.Equal("a-A", empty.Result);
         }
 
         [Fact]
@@ -163,7 +167,7 @@ namespace NorriZo.Tests
             {
                 table.ToCsv(file);
 
-                Assert.Equal(new[] { "\"Name\";\"Betrag\"", "\"Meier ''jun.''\";\"10\"", "\"\";\"20\"" }, File.ReadAllLines(file, Encoding.Default));
+                Assert.Equal(new[] { "\"Name\";\"Betrag\"", "\"Meier \"\"jun.\"\"\";\"10\"", "\"\";\"20\"" }, File.ReadAllLines(file, Encoding.Default));
 
                 table.ToCsv(file, "'", ",");
                 Assert.Equal("'Name','Betrag'", File.ReadAllLines(file, Encoding.Default)[0]);

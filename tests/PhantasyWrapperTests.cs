@@ -92,6 +92,9 @@ namespace NorriZo.Tests
             WriteAccount();
 
             string[][] payments = PhantasyWrapper.GetFokoData(123456789, 100, 1, Calculation, 0);
+            // Each call gives its account back to the host, which holds 64 at a time.
+            for (int n = 0; n < 64; n++)
+                payments = PhantasyWrapper.GetFokoData(123456789, 100, 1, Calculation, 0);
 
             Assert.Single(payments);
             Assert.Equal(new[] { "15.03.2023", Amount(100), Amount(80), Amount(20), Amount(0), Amount(0), Amount(0), Amount(20), Amount(100) }, payments[0]);
@@ -147,13 +150,15 @@ namespace NorriZo.Tests
             Assert.Equal("HOSTDB", PhantasyWrapper.ODBC_DATABASE);
             ini.Write("Database", "Akten");
             Assert.Equal("Akten", PhantasyWrapper.ODBC_DATABASE);
-            // The account is kept under Account_CryptKey, the password under Account.
+            // The account is kept under Account_CryptKey, the password under a key of its own.
             PhantasyWrapper.ODBC_ACCOUNT = "admin";
             PhantasyWrapper.ODBC_PASSWORD = "geheim";
             Assert.Equal(new[] { "admin", "geheim" }, new[] { PhantasyWrapper.ODBC_ACCOUNT, PhantasyWrapper.ODBC_PASSWORD });
-            // Without Account_CryptKey the account is read from Account.
+            // Without Account_CryptKey the account is read from Account, which the password leaves alone.
             ini.Write("Account_CryptKey", "");
-            Assert.Equal("geheim", PhantasyWrapper.ODBC_ACCOUNT);
+            ini.Write("Account", "root".Encrypt(312211, false));
+            PhantasyWrapper.ODBC_PASSWORD = "neu";
+            Assert.Equal(new[] { "root", "neu" }, new[] { PhantasyWrapper.ODBC_ACCOUNT, PhantasyWrapper.ODBC_PASSWORD });
         }
 
         [Fact]

@@ -69,6 +69,32 @@ namespace Tests
         }
 
         [Fact]
+        public void DetailRowIsInsertedAndFoundInTheStore()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            try
+            {
+                NorriZo.ZalsalorCenter.Data.SQLiteConnector.InitSQLiteConnector(file, "");
+                NorriZo.ZalsalorCenter.Data.SQLiteConnector.ExecSQL("CREATE TABLE FAL (NDX_BASE TEXT, FNR, AKTENZEICHEN, S_AKTEN, STANDORTORD, GEGENSTANDSWERT, EDATUM, MANDANT, STufe1, NETZZEICHEN, SENDER, ARCHIVIERT, ERLEDIGT, NBEM)");
+                DetailRecord record = new DetailRecord(new List<string>
+                {
+                    "4711", "12", "82703-30", "Meier", "3", "1250.75", "", "2", "7", "Notiz", "Ref-1", "x", "x", "T", "F", "Kommentar", "x"
+                }) { Date = new DateTime(2023, 3, 15) };
+
+                NorriZo.ZalsalorCenter.Data.SQLiteConnector.ExecSQL(record.InsertStatement);
+                TcpServer.useOleDb = true;
+
+                Assert.True(record.RecordExists);
+                Assert.Equal("1250,75", NorriZo.ZalsalorCenter.Data.SQLiteConnector.ExecSQLstring("SELECT GEGENSTANDSWERT FROM FAL"));
+            }
+            finally
+            {
+                TcpServer.useOleDb = false;
+                System.IO.File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void DetailRowWithUnreadableNumbersTakesZero()
         {
             List<string> row = new List<string>(new string[17]);

@@ -151,6 +151,11 @@ namespace NorriZo.Tests
 
             flexible.ExecuteTransactionSql(new List<string> { "INSERT INTO person VALUES (3, 'd')", " ", "DELETE FROM person WHERE id = 1" });
             Assert.Equal(new[] { "2", "3" }, flexible.getSQLAsStringListReturnFirstValueOnly("SELECT id FROM person ORDER BY id"));
+
+            // The connection that checks the string goes back to the pool.
+            string single = @"Server=" + Instance + ";Database=flexible;User ID=sa;Password=x;Max Pool Size=1;Connect Timeout=3";
+            new SQLFlexibleConnection(single);
+            Assert.Equal("c", new SQLFlexibleConnection(single).GetSqlAsString("SELECT name FROM person WHERE id = 2"));
         }
 
         [Fact]

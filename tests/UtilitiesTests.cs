@@ -118,6 +118,7 @@ namespace NorriZo.Tests
         public void FormSerialisorSkipsWhatNoLongerFits()
         {
             string file = SavedState(Saved("ComboBox", "cboLevel", "<Content>Profi</Content><SelectedIndex>1</SelectedIndex>")
+                + Saved("ListBox", "lstYears", "<SelectedIndex>5</SelectedIndex>")
                 + Saved("TextBox", "txtName", "<Content>Meier</Content>") + Saved("TextBox", "txtGone", "<Content>x</Content>"));
 
             using (var form = new Form())
@@ -126,6 +127,10 @@ namespace NorriZo.Tests
                 var combo = new ComboBox { Name = "cboLevel" };
                 combo.Items.AddRange(new object[] { "Profi", "Basis" });
                 form.Controls.Add(combo);
+                // Fewer items than when saved: the index is skipped.
+                var years = new ListBox { Name = "lstYears" };
+                years.Items.AddRange(new object[] { "2020", "2021" });
+                form.Controls.Add(years);
                 // Same name, other type: left as it is.
                 form.Controls.Add(new CheckBox { Name = "txtName", Text = "unchanged" });
 
@@ -135,6 +140,7 @@ namespace NorriZo.Tests
                 Assert.Equal("Profi", combo.Text);
                 Assert.Equal(0, combo.SelectedIndex);
                 Assert.Equal("unchanged", form.Controls["txtName"].Text);
+                Assert.Equal(-1, years.SelectedIndex);
             }
         }
 
@@ -219,6 +225,25 @@ namespace NorriZo.Tests
             Assert.Throws<ArgumentException>(() => SystemInfo.ExistsRegistryKey(@"Software"));
             // Mono counts root as the administrator.
             Assert.Equal(Environment.UserName == "root", SystemInfo.IsUserAdministrator);
+        }
+
+        [Fact]
+        public void DatevDrivesAreReadFromTheRegistry()
+        {
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\DATEV\Organizer\Common"))
+            {
+                key.SetValue("Datenverzeichnis", @"D:\");
+                key.SetValue("Installationsverzeichnis", @"E:\");
+            }
+            try
+            {
+                Assert.Equal("D:", GlobalParameters.DatevDataDrive);
+                Assert.Equal("E:", GlobalParameters.DatevInstallDrive);
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\DATEV");
+            }
         }
 
         [Fact]

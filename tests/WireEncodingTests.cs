@@ -40,9 +40,9 @@ namespace Tests
         }
 
         [Fact]
-        public void CharactersBeyondOneByteCannotBeSent()
+        public void CharactersBeyondOneByteGoAsQuestionMarks()
         {
-            Assert.Throws<OverflowException>(() => Wire.ToByteArray("5 €"));
+            Assert.Equal(Encoding.ASCII.GetBytes("5 ?"), Wire.ToByteArray("5 €"));
         }
 
         [Fact]
@@ -60,6 +60,8 @@ namespace Tests
 
             Assert.NotEqual("Akte 82703-30/3235-51", cipher);
             Assert.Equal("Akte 82703-30/3235-51", Aes001.DecryptString(cipher, "schluessel"));
+            // Characters beyond ASCII, such as the wire's escape mark, come back as they were.
+            Assert.Equal("Grüße §(5 €)", Aes001.DecryptString(Aes001.EncryptString("Grüße §(5 €)", "schluessel"), "schluessel"));
         }
 
         [Fact]
@@ -77,6 +79,7 @@ namespace Tests
         [Theory]
         [InlineData("Akte12")]
         [InlineData("Akte123")]
+        [InlineData("Müller")]
         public void XTeaRoundTrip(string text)
         {
             XTea001 xtea = new XTea001();

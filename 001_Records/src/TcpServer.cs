@@ -413,7 +413,7 @@ public class TcpServer
         t1.Priority = ThreadPriority.BelowNormal;
         t1.Start();
 
-        requestCount++;
+        Interlocked.Increment(ref requestCount);
         // Get network stream for reading and writing
         stream = client.GetStream();
 
@@ -503,6 +503,9 @@ public class TcpServer
 
                     WriteStringToStream(ref stream, sstring, now);
 
+                    Interlocked.Decrement(ref requestCount);
+                    stream.Close();
+                    client.Close();
                     return;
                 }
             }
@@ -543,18 +546,19 @@ public class TcpServer
                             break;
                         }
                     }
+                }
 
-                    if (registerNumberOnTerminalSession <= 0)
-                    {
-                        // Write to log
-                        SQLiteConnector.InsertConnectLog(Strings.ec(3890) + client.Client.RemoteEndPoint.ToString() + Strings.ec(3943));
+                // A client that no registered row lets in, also where there are no rows, is refused.
+                if (registerNumberOnTerminalSession <= 0)
+                {
+                    // Write to log
+                    SQLiteConnector.InsertConnectLog(Strings.ec(3890) + client.Client.RemoteEndPoint.ToString() + Strings.ec(3943));
 
-                        requestCount--;
-                        stream.Close();
-                        client.Close();
+                    Interlocked.Decrement(ref requestCount);
+                    stream.Close();
+                    client.Close();
 
-                        return;
-                    }
+                    return;
                 }
             }
         }
@@ -563,7 +567,7 @@ public class TcpServer
 
             // Write to Log
             SQLiteConnector.InsertErrorLog(Strings.ec(3998) + client.Client.RemoteEndPoint.ToString() + Strings.ec(4085) + exp.Message + Strings.ec(4088));
-            requestCount--;
+            Interlocked.Decrement(ref requestCount);
             stream.Close();
             client.Close();
 
@@ -715,19 +719,19 @@ public class TcpServer
                         // Transfer zip file as hex string to client
                         else if (request[1] == Strings.ec(4501) && request.Length == 3)
                         {
-                            string strzipFileName = zalsalorTmpPath + Strings.ec(88) + request[2] + Strings.ec(4427);
+                            string strzipFileName = zalsalorTmpPath + Strings.ec(88) + Path.GetFileName(request[2]) + Strings.ec(4427);
 
                             WriteFileAndDeleteToStream(strzipFileName, GetCurrentConvMethod(registerNumberOnTerminalSession), ref stream);
                         }
                         // Transfer zip file encrypted in chunks to client
                         else if (request[1] == Strings.ec(4512) && request.Length == 3)
                         {
-                            string strzipFileName = zalsalorTmpPath + Strings.ec(88) + request[2] + Strings.ec(4427);
+                            string strzipFileName = zalsalorTmpPath + Strings.ec(88) + Path.GetFileName(request[2]) + Strings.ec(4427);
 
                             DoSend(ref stream, strzipFileName, GetCurrentConvMethod(registerNumberOnTerminalSession));
 
                             // Do this after transfer is done
-                            System.IO.File.Delete(zalsalorTmpPath + Strings.ec(88) + request[2] + Strings.ec(4427));
+                            System.IO.File.Delete(strzipFileName);
                         }
                         else if (request[1] == Strings.ec(4525) && request.Length == 4)
                         {
@@ -771,12 +775,12 @@ public class TcpServer
                             {
                                 byte[] fbytes = new byte[requestPackageSize];
                                 int count = 0;
-                                StreamReader sr = new StreamReader(key);
+                                using StreamReader sr = new StreamReader(key);
                                 do
                                 {
                                     count = sr.BaseStream.Read(fbytes, 0, requestPackageSize);
 
-                                    WriteStringToStream(ref stream, fbytes, GetCurrentConvMethod(registerNumberOnTerminalSession));
+                                    WriteStringToStream(ref stream, fbytes.Take(count).ToArray(), GetCurrentConvMethod(registerNumberOnTerminalSession));
                                 } while (sr.BaseStream.Position < sr.BaseStream.Length);
                                 sr.Close();
 
@@ -1050,7 +1054,7 @@ public class TcpServer
                                 {
                                     try
                                     {
-                                        SQLiteConnector.ExecSQL(string.Format(Strings.ec(17736), inserted[0][1], inserted[0][0], key, DateTime.Now.ToString(Strings.ec(6417))));
+                                        SQLiteConnector.ExecSQL(string.Format(Strings.ec(17736), inserted[0][1], inserted[0][0], key.Replace(Strings.ec(1932), Strings.ec(2386)), DateTime.Now.ToString(Strings.ec(6417))));
                                     }
                                     catch (Exception exp)
                                     {
@@ -1114,7 +1118,7 @@ public class TcpServer
             }
         }
 
-        requestCount--;
+        Interlocked.Decrement(ref requestCount);
         stream.Close();
         client.Close();
 
@@ -1305,10 +1309,10 @@ public class TcpServer
 
     static List<List<string>> mSQLHandle(String s)
     {
-        OleDbConnection PeerConn = new OleDbConnection(strIpNetworkPath);
+        using OleDbConnection PeerConn = new OleDbConnection(strIpNetworkPath);
         PeerConn.Open();
         OleDbCommand PeerCmd = new OleDbCommand(s, PeerConn);
-        OleDbDataReader PeerDr = PeerCmd.ExecuteReader();
+        using OleDbDataReader PeerDr = PeerCmd.ExecuteReader();
         List<List<string>> stringList = new List<List<string>>();
         while (PeerDr.Read())
         {
@@ -1353,6 +1357,7 @@ public class TcpServer
                 File.WriteAllBytes(fileName, fileBytes);
 
             SQLiteConnector.ExecSQL(Strings.ec(18956) + fileName + Strings.ec(19029) + strUID);
+            success = 1;
         }
         catch (Exception)
         {

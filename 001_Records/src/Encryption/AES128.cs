@@ -14,7 +14,7 @@ namespace Encryption
             {
                 //convert the string into an array of bytes so that the encryption 
                 //function can work with it
-                byte[] plainText = System.Text.Encoding.ASCII.GetBytes(plainSourceStringToEncrypt);
+                byte[] plainText = System.Text.Encoding.UTF8.GetBytes(plainSourceStringToEncrypt);
 
                 //create an encryptor
                 ICryptoTransform encryptor = aesAlg.CreateEncryptor();
@@ -110,8 +110,10 @@ namespace Encryption
                     {
 
                         byte[] decryptedBytes = new byte[memoryStream.Length];
-                        int decryptedByteCount = cryptoStream.Read(decryptedBytes,
-                       0, decryptedBytes.Length);
+                        int decryptedByteCount = 0, read;
+                        while ((read = cryptoStream.Read(decryptedBytes,
+                       decryptedByteCount, decryptedBytes.Length - decryptedByteCount)) > 0)
+                            decryptedByteCount += read;
                         Array.Resize(ref decryptedBytes, decryptedByteCount);
 
                         return decryptedBytes;

@@ -29,7 +29,7 @@ namespace Encryption
         public static string CalculateSHA1(string text, Encoding enc)
         {
             byte[] buffer = enc.GetBytes(text);
-            SHA1CryptoServiceProvider cryptoTransformSHA1 =
+            using SHA1CryptoServiceProvider cryptoTransformSHA1 =
             new SHA1CryptoServiceProvider();
             string hash = BitConverter.ToString(
             cryptoTransformSHA1.ComputeHash(buffer)).Replace("-", "");

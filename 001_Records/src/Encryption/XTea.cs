@@ -12,7 +12,7 @@ namespace Encryption
     {
         /// <summary>
         /// Encrypt a string using XTEA encryption. The string is null byte padded to an even  
-        /// length before encryption.
+        /// length in bytes before encryption.
         /// </summary>
         /// <param name="Data">Data to be Encrypted</param>
         /// <param name="Key">The Key to Encrypt the Data With</param>
@@ -23,9 +23,9 @@ namespace Encryption
 
             uint[] Sub_Keys = FormatKey(Key);
 
-            //  Null pad the end of the data if its length is odd.
+            //  Null pad the end of the data if its length in bytes is odd.
 
-            if ((Data.Length % 2) != 0)
+            if ((System.Text.Encoding.Default.GetByteCount(Data) % 2) != 0)
                 Data = Data + "\0";
 
             //  Convert the data into a Byte array

@@ -38,7 +38,8 @@ namespace Extensions
             byte[] bytes = new byte[s.Length];
             for (int i = 0; i < s.Length; i++)
             {
-                bytes[i] = Convert.ToByte(s[i]);
+                // One byte a character: a character beyond one byte goes as a question mark.
+                bytes[i] = s[i] <= 255 ? Convert.ToByte(s[i]) : (byte)'?';
             }
             return bytes;
         }

@@ -63,7 +63,7 @@ namespace Records {
                 try
                 {
                     string s;
-                    s = @"SELECT * FROM {0}FAL WHERE NDX_BASE='" + RecordId + "'";
+                    s = @"SELECT * FROM {0}FAL{0} WHERE NDX_BASE='" + RecordId + "'";
                     return NorriZo.ZalsalorCenter.Data.SQLiteConnector.ExecSQLint(String.Format(s, TcpServer.useOleDb ? "`" : "")) > 0;
                 }
                 catch
@@ -94,7 +94,7 @@ namespace Records {
                                      ARCHIVIERT,
                                      ERLEDIGT,
                                      NBEM) VALUES 
-                                     ({0}, {1}, '{2}', '{3}', {4}, {5}, '{6}', {7}, {8}, '{9}', '{10}', {11}, {12}, '{13}')";
+                                     ({0}, {1}, '{2}', '{3}', {4}, '{5}', '{6}', {7}, {8}, '{9}', '{10}', {11}, {12}, '{13}')";
                 s = string.Format(s,
                     RecordId,
                     ParentId,

@@ -147,13 +147,13 @@ namespace NorriZo
             get
             {
                 var ini = new IniReader(GetDBPath() + INI_FILE) { Section = "ODBC" };
-                var sret = ini.ReadString("Account").Encrypt(312211, true);
+                var sret = ini.ReadString("Password").Encrypt(312211, true);
                 return sret;
             }
             set
             {
                 var ini = new IniReader(GetDBPath() + INI_FILE) { Section = "ODBC" };
-                ini.Write("Account", value.Encrypt(312211, false));
+                ini.Write("Password", value.Encrypt(312211, false));
             }
         }
 
@@ -1093,6 +1093,8 @@ namespace NorriZo
                 i++;
             }
 
+            ReleaseFoko(iFoko);
+
             // zahlungen was sized to the number of bookings as an upper bound; only the first
             // anzZahlungen entries are filled and copied out.
             result = new string[anzZahlungen][];
@@ -1143,6 +1145,7 @@ namespace NorriZo
 
         public static void Log(string sText)
         {
+            Trace.WriteLine(sText);
         }
 
         /// <summary>

@@ -45,6 +45,7 @@ namespace NorriZo.Framework.Basis
                     }
                 }
 
+                rootRegKey?.Close();
                 return strDatevPath.Replace(@"\", "").Trim();
             }
 
@@ -84,14 +85,15 @@ namespace NorriZo.Framework.Basis
                         rootRegKey = Registry.LocalMachine.OpenSubKey(rootRegPath);
                         if (rootRegKey != null)
                         {
-                            if (rootRegKey.GetValue("Datenverzeichnis") is string)
+                            if (rootRegKey.GetValue("Installationsverzeichnis") is string)
                             {
-                                strDatevPath = rootRegKey.GetValue("Datenverzeichnis") as string;
+                                strDatevPath = rootRegKey.GetValue("Installationsverzeichnis") as string;
                             }
                         }
                     }
                 }
 
+                rootRegKey?.Close();
                 return strDatevPath.Replace(@"\", "").Trim();
             }
 

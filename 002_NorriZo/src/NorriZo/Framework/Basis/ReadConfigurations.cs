@@ -62,7 +62,8 @@ namespace NorriZo.Framework.Basis
             
             foreach (var s in liste)
             {
-                if (liste.Count(y => y == s) > 1)
+                // StringDictionary keys are case-insensitive.
+                if (liste.Count(y => string.Equals(y, s, StringComparison.OrdinalIgnoreCase)) > 1)
                 {
                     return false;
                 }

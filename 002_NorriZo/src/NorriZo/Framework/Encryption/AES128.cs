@@ -32,7 +32,7 @@ namespace NorriZo.Framework.Encryption
 
             using (AesCryptoServiceProvider AesProvider = CreateAESProvider(Encoding.Default.GetBytes(passPhrase)))
             {
-                byte[] plainSource = Encoding.ASCII.GetBytes(plainSourceStringToEncrypt);
+                byte[] plainSource = Encoding.UTF8.GetBytes(plainSourceStringToEncrypt);
                 ICryptoTransform aesEncryptor = AesProvider.CreateEncryptor();
 
                 MemoryStream ms = new MemoryStream();
@@ -58,10 +58,10 @@ namespace NorriZo.Framework.Encryption
             using (AesCryptoServiceProvider AesProvider = AES128.CreateAESProvider(Encoding.Default.GetBytes(passPhrase)))
             {
                 byte[] CipherString = System.Convert.FromBase64String(base64StringToDecrypt);
-                ICryptoTransform aesDecryptor = AesProvider.CreateDecryptor();
+                using ICryptoTransform aesDecryptor = AesProvider.CreateDecryptor();
 
                 MemoryStream ms = new MemoryStream(CipherString, 0, CipherString.Length);
-                CryptoStream cs = new CryptoStream(ms, aesDecryptor, CryptoStreamMode.Read);
+                using CryptoStream cs = new CryptoStream(ms, aesDecryptor, CryptoStreamMode.Read);
 
                 var s = new StreamReader(cs).ReadToEnd();
 

@@ -18,7 +18,7 @@ namespace NorriZo.Framework.Encryption
         public static string GetSHA1(string text, Encoding enc)
         {
             byte[] buffer = enc.GetBytes(text);
-            SHA1CryptoServiceProvider cryptoTransformSHA1 = new SHA1CryptoServiceProvider();
+            using SHA1CryptoServiceProvider cryptoTransformSHA1 = new SHA1CryptoServiceProvider();
             string hash = BitConverter.ToString(cryptoTransformSHA1.ComputeHash(buffer)).Replace("-", "");
             return hash;
         }

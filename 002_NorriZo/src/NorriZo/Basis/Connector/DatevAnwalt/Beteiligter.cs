@@ -76,10 +76,11 @@ namespace NorriZo.Basis.Connector.DatevAnwalt
 
 
         /// <summary>
-        /// Loads the party from the address tables, then loads every party of the case given by
-        /// Akte_Nr/Akte_SO into Unterbeteiligte.
+        /// Loads the party from the address tables, then, with loadUnterbeteiligte, loads every
+        /// party of the case given by Akte_Nr/Akte_SO into Unterbeteiligte; those parties load no
+        /// parties of their own.
         /// </summary>
-        public Beteiligter(int adresse_Nr, int adresse_SO, int Akte_Nr, int Akte_SO, NorriZo.Framework.Basis.Connector.DatevConnection db)
+        public Beteiligter(int adresse_Nr, int adresse_SO, int Akte_Nr, int Akte_SO, NorriZo.Framework.Basis.Connector.DatevConnection db, bool loadUnterbeteiligte = true)
         {
             this._Adresse_Nr = adresse_Nr;
             this._Adresse_SO = adresse_SO;
@@ -119,7 +120,7 @@ left outer join santis.Beteiligter b on (pt2Adr.Nummer = b.Nr AND pt2Adr.SO = b.
 WHERE pt2adr.Nummer = '{0}' AND pt2adr.SO = {1}
 -- pt2Adr.LoeDat ist insert/NULL
 AND pt2Adr.LoeDat IS NULL
-AND pt2Adr.Nummer!=59790 AND pt2Adr.SO!=90
+AND NOT (pt2Adr.Nummer=59790 AND pt2Adr.SO=90)
 ";
 
 
@@ -147,9 +148,8 @@ AND pt2Adr.Nummer!=59790 AND pt2Adr.SO!=90
                 this.Ort = dr["Ort"].ToString();
                 this.PLZ = dr["PLZ"].ToString();
 
-                // new Guid throws if AdressenGUID is NULL, because ToString then yields an empty
-                // string, which is not a valid Guid.
-                this.Adresse_Guid = new Guid(dr["AdressenGUID"].ToString());
+                // A NULL AdressenGUID leaves Guid.Empty.
+                this.Adresse_Guid = dr.IsNull("AdressenGUID") ? Guid.Empty : new Guid(dr["AdressenGUID"].ToString());
 
 
 
@@ -182,6 +182,13 @@ AND pt2Adr.Nummer!=59790 AND pt2Adr.SO!=90
 
 
 
+            // A party loaded as a party of the case does not load the case's parties again.
+            if (!loadUnterbeteiligte)
+            {
+                Unterbeteiligte = new List<Beteiligter>();
+                return;
+            }
+
             // The UNION removes duplicate rows, so a party found through both branches appears
             // once, as long as all columns match.
             sql = @"-- SQL statement builder
@@ -193,7 +200,7 @@ Bet.Art,
 BetArt.ArtKurz 'AkteBeteiligter.ArtKurz',
 BetArt.ArtLang 'AkteBeteiligter.ArtLang',
 AllBeteiligte.Nr,
-AllBeteiligte.SO
+AllBeteiligte.SO as 'BeteiligterSO'
 
 FROM 
 pt2Bet Bet
@@ -274,10 +281,9 @@ AND Akt.SO = {1}
             // 2. Zeile: Unterbeteiligte aus Santis.Adresse
             foreach (System.Data.DataRow dr in dt_Akte_Beteiligten.Rows)
             {
-                // Each row builds a full Beteiligter, which runs both queries again for that row's
-                // Nr/SO against the same case, so one database round trip pair per row,
-                // recursively.
-                var u = new Beteiligter((int)dr["Nr"], (int)dr["SO"], Akte_Nr, Akte_SO, db);
+                // Each row builds a Beteiligter from that row's Nr/SO, which loads its address but
+                // not the case's parties again.
+                var u = new Beteiligter((int)dr["Nr"], (int)dr["BeteiligterSO"], Akte_Nr, Akte_SO, db, false);
                 // The second query branch selects empty strings for these columns, so parties from
                 // pt2BetBEt end up with empty BetArtLang and BetArtKurz.
                 u.BetArtLang = dr["AkteBeteiligter.ArtLang"].ToString();

@@ -19,8 +19,8 @@ namespace NorriZo.Basis.Helper.DatevAnwalt
             // execution on null.
             if (String.IsNullOrEmpty(text)) return null;
             // Single quotes are doubled to stay inside the T-SQL literal; each line break becomes
-            // "' + CHAR(13) + '", so "a\r\nb" is sent as 'a' + CHAR(13) + 'b'.
-            return String.Format("EXEC dbo.LT_ALTA_Text_Save @TEXT='{0}', @ID={1}, @REGISTER={2}, @STANDORTO={3};", text.Replace("'", "''").Replace(Environment.NewLine, "' + CHAR(13) + '"), id, registernr, standorto);
+            // a carriage return inside the literal, as procedure arguments can't be expressions.
+            return String.Format("EXEC dbo.LT_ALTA_Text_Save @TEXT='{0}', @ID={1}, @REGISTER={2}, @STANDORTO={3};", text.Replace("'", "''").Replace(Environment.NewLine, "\r"), id, registernr, standorto);
         }
 
         public static List<Beteiligter> getAktenbeteiligte(int akten_Nr, int akten_SO, NorriZo.Framework.Basis.Connector.DatevConnection anwaltDb)

@@ -255,7 +255,7 @@ namespace NorriZo.Framework.Basis.Connector
 					int startIndex = data.IndexOf("</configuration>");
 					if (startIndex != -1)
 					{
-						data = data.Substring(0, startIndex - 1) + configXml.InnerXml + data.Substring(startIndex);
+						data = data.Substring(0, startIndex) + configXml.InnerXml + data.Substring(startIndex);
 					}
 				}
 
@@ -303,8 +303,8 @@ namespace NorriZo.Framework.Basis.Connector
 			{
 				bool alreadyFoundDatevBlock = false;
 
-				// Only the direct children of the document are searched, so the block is found
-				// only when datev.block is the root element itself.
+				// The whole document is searched, so the block is found as the root element or
+				// inside it, as in an application's configuration.
 				string confName = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
 				if (!string.IsNullOrEmpty(confName))
 				{
@@ -317,7 +317,7 @@ namespace NorriZo.Framework.Basis.Connector
 
 						if (ioConfigXml != null && ioConfigXml.ChildNodes != null)
 						{
-							foreach (XmlNode node in ioConfigXml.ChildNodes)
+							foreach (XmlNode node in ioConfigXml.SelectNodes("//*"))
 							{
 								if (node.Name.Equals(@"datev.block", StringComparison.CurrentCultureIgnoreCase))
 								{
@@ -351,10 +351,12 @@ namespace NorriZo.Framework.Basis.Connector
 				try
 				{
 					// Each Selected* property builds a new connection, opens it through Connection
-					// and returns the database name the connection manager assigned for that file.
+					// and returns the database name the connection manager assigned for that file,
+					// then closes the connection.
 					// Any failure, including the development-state check, yields null.
 					DatevConnection connector = new DatevConnection(@"D_PCDB_ADMIN", @"B0000009", @"EODB2.MDF");
-					return connector.Connection.Database;
+					using (SqlConnection connection = connector.Connection)
+						return connection.Database;
 				}
 				catch
 				{
@@ -375,7 +377,8 @@ namespace NorriZo.Framework.Basis.Connector
 				try
 				{
 					DatevConnection connector = new DatevConnection(@"D_PCDB_ADMIN", @"B0000009", @"EODB2.MDF");
-					return connector.Connection.Database;
+					using (SqlConnection connection = connector.Connection)
+						return connection.Database;
 				}
 				catch
 				{
@@ -396,7 +399,8 @@ namespace NorriZo.Framework.Basis.Connector
 				try
 				{
 					DatevConnection connector = new DatevConnection(@"D_PCDB_ADMIN", @"B0000009", @"PHANTASY.DB");
-					return connector.Connection.Database;
+					using (SqlConnection connection = connector.Connection)
+						return connection.Database;
 				}
 				catch
 				{
@@ -417,7 +421,8 @@ namespace NorriZo.Framework.Basis.Connector
 				try
 				{
 					DatevConnection connector = new DatevConnection(@"D_PCDB_ADMIN", @"B0000009", @"PFT2.MDF");
-					return connector.Connection.Database;
+					using (SqlConnection connection = connector.Connection)
+						return connection.Database;
 				}
 				catch
 				{
@@ -438,7 +443,8 @@ namespace NorriZo.Framework.Basis.Connector
 				try
 				{
 					DatevConnection connector = new DatevConnection(@"D_PCDB_ADMIN", @"B0000009", @"TASKS.MDF");
-					return connector.Connection.Database;
+					using (SqlConnection connection = connector.Connection)
+						return connection.Database;
 				}
 				catch
 				{
@@ -459,7 +465,8 @@ namespace NorriZo.Framework.Basis.Connector
 				try
 				{
 					DatevConnection connector = new DatevConnection(@"D_PCDB_ADMIN", @"B0000009", @"TASKS2008.MDF");
-					return connector.Connection.Database;
+					using (SqlConnection connection = connector.Connection)
+						return connection.Database;
 				}
 				catch
 				{
@@ -480,7 +487,8 @@ namespace NorriZo.Framework.Basis.Connector
 				try
 				{
 					DatevConnection connector = new DatevConnection(@"D_PCDB_ADMIN", @"B0000009", @"B6DATA2.MDF");
-					return connector.Connection.Database;
+					using (SqlConnection connection = connector.Connection)
+						return connection.Database;
 				}
 				catch
 				{
@@ -501,7 +509,8 @@ namespace NorriZo.Framework.Basis.Connector
 				try
 				{
 					DatevConnection connector = new DatevConnection(@"D_PCDB_ADMIN", @"B0000009", @"B6VERW3.Mdf");
-					return connector.Connection.Database;
+					using (SqlConnection connection = connector.Connection)
+						return connection.Database;
 				}
 				catch
 				{
@@ -522,7 +531,8 @@ namespace NorriZo.Framework.Basis.Connector
 				try
 				{
 					DatevConnection connector = new DatevConnection(@"D_PCDB_ADMIN", @"B0000009", @"DOKINFO.MDF");
-					return connector.Connection.Database;
+					using (SqlConnection connection = connector.Connection)
+						return connection.Database;
 				}
 				catch
 				{
@@ -543,7 +553,8 @@ namespace NorriZo.Framework.Basis.Connector
 				try
 				{
 					DatevConnection connector = new DatevConnection(@"D_PCDB_ADMIN", @"B0000009", @"VERWALT.MDF");
-					return connector.Connection.Database;
+					using (SqlConnection connection = connector.Connection)
+						return connection.Database;
 				}
 				catch
 				{
@@ -564,7 +575,8 @@ namespace NorriZo.Framework.Basis.Connector
 				try
 				{
 					DatevConnection connector = new DatevConnection(@"D_PCDB_ADMIN", @"B0000009", @"UADATA2.MDf");
-					return connector.Connection.Database;
+					using (SqlConnection connection = connector.Connection)
+						return connection.Database;
 				}
 				catch
 				{
@@ -585,7 +597,8 @@ namespace NorriZo.Framework.Basis.Connector
 				try
 				{
 					DatevConnection connector = new DatevConnection(@"D_PCDB_ADMIN", @"B0000009", @"NUKODB2.MDF");
-					return connector.Connection.Database;
+					using (SqlConnection connection = connector.Connection)
+						return connection.Database;
 				}
 				catch
 				{
@@ -606,7 +619,8 @@ namespace NorriZo.Framework.Basis.Connector
 				try
 				{
 					DatevConnection connector = new DatevConnection(@"D_PCDB_ADMIN", @"B0000009", @"IAM.MDF");
-					return connector.Connection.Database;
+					using (SqlConnection connection = connector.Connection)
+						return connection.Database;
 				}
 				catch
 				{
@@ -632,7 +646,8 @@ namespace NorriZo.Framework.Basis.Connector
 					// empty.
 					sql = string.Format(sql, SelectedNukodb2, Environment.UserName.Replace("'", "''"));
 					DatevConnection connector = new DatevConnection(@"D_PCDB_ADMIN", @"B0000009", @"PHANTASY.DB");
-					return connector.GetSqlAsInt(sql);
+					using (connector.Connection)
+						return connector.GetSqlAsInt(sql);
 				}
 				catch
 				{
@@ -655,7 +670,8 @@ namespace NorriZo.Framework.Basis.Connector
 					string sql = @"use {0} select MB_Nr from MANDANTBEZIEHUNG where MandantName = '{1}'";
 					sql = string.Format(sql, SelectedNukodb2, Environment.UserName.Replace("'", "''"));
 					DatevConnection connector = new DatevConnection(@"D_PCDB_ADMIN", @"B0000009", @"PHANTASY.DB");
-					return connector.GetSqlAsInt(sql);
+					using (connector.Connection)
+						return connector.GetSqlAsInt(sql);
 				}
 				catch
 				{
@@ -677,13 +693,14 @@ namespace NorriZo.Framework.Basis.Connector
 				{
 					DatevConnection connector = new DatevConnection(@"D_PCDB_ADMIN", @"B0000009", @"PHANTASY.DB");
 					var path = connector.Connection.Database;
+					connector.Connection.Dispose();
 					// When Database contains a backslash, everything before the last one is
-					// returned.
+					// returned; otherwise the name is put under the default folder.
 					if (path.Contains(@"\"))
 					{
 						return path.Substring(0, path.LastIndexOf(@"\"));
 					}
-					return @"C:\datev\phantasyd\" + path.Substring(0, path.LastIndexOf(@"\"));
+					return @"C:\datev\phantasyd\" + path;
 				}
 				catch
 				{

@@ -28,10 +28,11 @@ namespace NorriZo.Framework.Basis.Connector
             }
             set
             {
-                // Assigning the string opens a connection at once, so a malformed string or an
+                // Assigning the string opens a test connection at once, so a malformed string or an
                 // unreachable server throws here, including from the constructor.
                 _ConnectionString = value;
                 SqlConnection connection = openConnection();
+                connection.Dispose();
                 
             }
         }

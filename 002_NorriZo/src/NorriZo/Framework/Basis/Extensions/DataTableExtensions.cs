@@ -21,7 +21,7 @@ namespace NorriZo.Framework.Basis.Extensions
                 // Schreibt die Spaltennamen  
                 for (int i = 0; i < Source.Columns.Count; i++)
                 {
-                    pString += Delimiter + Source.Columns[i].ColumnName.Replace(Delimiter, "''") + Delimiter + ((i == Source.Columns.Count - 1) ? "" : Seperator);
+                    pString += Delimiter + Source.Columns[i].ColumnName.Replace(Delimiter, Delimiter + Delimiter) + Delimiter + ((i == Source.Columns.Count - 1) ? "" : Seperator);
                 }
                 // Eine Zeile im Textbaustein eingeben  
                 sw.WriteLine(pString);
@@ -31,7 +31,7 @@ namespace NorriZo.Framework.Basis.Extensions
                     pString = "";
                     for (int l = 0; l < Source.Columns.Count; l++)
                     {
-                        pString += Delimiter + (pRow.IsNull(Source.Columns[l].ColumnName) ? "" : pRow[Source.Columns[l].ColumnName].ToString().Replace(Delimiter, "''")) + Delimiter + ((l == Source.Columns.Count - 1) ? "" : Seperator);
+                        pString += Delimiter + (pRow.IsNull(Source.Columns[l].ColumnName) ? "" : pRow[Source.Columns[l].ColumnName].ToString().Replace(Delimiter, Delimiter + Delimiter)) + Delimiter + ((l == Source.Columns.Count - 1) ? "" : Seperator);
                     }
                     sw.WriteLine(pString);
                 }

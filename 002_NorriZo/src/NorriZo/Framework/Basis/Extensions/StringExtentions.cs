@@ -208,7 +208,8 @@ namespace NorriZo.Framework.Basis.Extensions
         public static string Replace(this string source, string oldString, string newString, StringComparison comp)
         {
             int index = source.IndexOf(oldString, comp);
-            bool bFound = index >= 0;
+            // An empty old text matches everywhere and is not replaced.
+            bool bFound = index >= 0 && oldString.Length > 0;
             while (bFound)
             {
                 // Remove the old text.

@@ -43,6 +43,7 @@ namespace NorriZo.Framework.Basis.Forms
                 bool result = false; 
                 try
                 {
+                    Connection?.Dispose();
                     Connection = new SqlConnection(ConnectionString);
                     Connection.Open();
                     result = Connection.State == System.Data.ConnectionState.Open;
@@ -129,6 +130,7 @@ namespace NorriZo.Framework.Basis.Forms
             bool available = false;
             try
             {
+                Connection?.Dispose();
                 Connection = new System.Data.SqlClient.SqlConnection(ConnectionString);
                 Connection.Open();
                 available = Connection.State == System.Data.ConnectionState.Open; 

@@ -209,7 +209,7 @@ namespace NorriZo.Framework.Basis.Forms
         /// </summary>
         private void buttonStartExceptionHandler_Click(object sender, EventArgs e)
         {
-            FBHandler eh = new FBHandler();
+            using FBHandler eh = new FBHandler();
             eh.ApplicationName = Application.ProductName;
             eh.ShowDialog();
         }
@@ -221,7 +221,8 @@ namespace NorriZo.Framework.Basis.Forms
         {
             try
             {
-                DialogResult result = new FormUpdateNews().ShowDialog();
+                using FormUpdateNews news = new FormUpdateNews();
+                DialogResult result = news.ShowDialog();
             }
             catch (Exception ex)
             {

@@ -91,8 +91,9 @@ namespace NorriZo.Framework.Basis.Utilities
                         w.WriteStartElement("DataGrid");
                         // The attribute names are swapped against their values: "cols" holds the
                         // row count and "rows" the column count. Restore reads "cols" as the
-                        // number of rows to add, so both sides must change together.
-                        w.WriteAttributeString("cols", gr.RowCount.ToString());
+                        // number of rows to add, so both sides must change together. The row for
+                        // new entries is not counted, as the grid adds it again itself.
+                        w.WriteAttributeString("cols", gr.Rows.Cast<DataGridViewRow>().Count(r => !r.IsNewRow).ToString());
                         w.WriteAttributeString("rows", gr.ColumnCount.ToString());
 
                         foreach (DataGridViewColumn col in gr.Columns)
@@ -250,10 +251,12 @@ namespace NorriZo.Framework.Basis.Utilities
                         ListBox lb = (ListBox)ctrl;
                         XmlNodeList selectedIndeces = n.SelectNodes("SelectedIndex");
                         // Setting SelectedIndex repeatedly adds to the selection only in
-                        // multi-select mode; in single-select mode the last saved index wins.
+                        // multi-select mode; in single-select mode the last saved index wins. An
+                        // index beyond the current items is skipped.
                         for (int i = 0; i < selectedIndeces.Count; i++)
                         {
-                            lb.SelectedIndex = Convert.ToInt32(selectedIndeces[i].InnerText);
+                            if (Convert.ToInt32(selectedIndeces[i].InnerText) < lb.Items.Count)
+                                lb.SelectedIndex = Convert.ToInt32(selectedIndeces[i].InnerText);
                         }
                         break;
                     case "System.Windows.Forms.CheckBox":

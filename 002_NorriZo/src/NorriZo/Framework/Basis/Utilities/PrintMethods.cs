@@ -10,7 +10,7 @@ namespace NorriZo.Framework.Basis.Utilities
     {
         public static void PrintFile(string Filename)
         {
-            Process p = new Process();
+            using Process p = new Process();
             bool bKilled = true;
             FileInfo fi = null;
             try
@@ -23,8 +23,11 @@ namespace NorriZo.Framework.Basis.Utilities
                 p.StartInfo.Verb = "print";
 
                 Boolean bRunning = p.Start();
+                // Start gives false where an instance already running took the file: there is no
+                // process of its own to wait for.
+                bKilled = bRunning;
 
-                if (!p.HasExited)
+                if (bRunning && !p.HasExited)
                 {
                     Boolean bInputIdle = p.WaitForInputIdle(25000);
                 }

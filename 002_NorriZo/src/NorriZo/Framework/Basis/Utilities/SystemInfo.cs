@@ -37,7 +37,7 @@ namespace NorriZo.Framework.Basis.Utilities
             }
             else
             {
-                p.StartInfo.Arguments = String.Format(@"use {0} ""\\{1}\"" /user:{2} ""{3}"" /persistent: yes",
+                p.StartInfo.Arguments = String.Format(@"use {0} ""\\{1}"" /user:{2} ""{3}"" /persistent:yes",
                     CleanArgument(drive, false),
                     CleanArgument(server, true),
                     CleanArgument(user, false),
@@ -77,7 +77,7 @@ namespace NorriZo.Framework.Basis.Utilities
                     {
                         foreach (String keyName in key.GetSubKeyNames())
                         {
-                            Microsoft.Win32.RegistryKey subkey = key.OpenSubKey(keyName);
+                            using Microsoft.Win32.RegistryKey subkey = key.OpenSubKey(keyName);
 
                             if (subkey.GetValue("DisplayName") is String)
                                 InstalledPrograms.Add(subkey.GetValue("DisplayName") as string);
@@ -179,7 +179,8 @@ namespace NorriZo.Framework.Basis.Utilities
             Microsoft.Win32.RegistryKey baseKey;
             string subKey;
             ParseKeyName(key, out baseKey, out subKey);
-            return baseKey.OpenSubKey(subKey) != null;
+            using (Microsoft.Win32.RegistryKey opened = baseKey.OpenSubKey(subKey))
+                return opened != null;
         }
 
         private static void ParseKeyName(string keyName, out Microsoft.Win32.RegistryKey baseKey, out string subKey)
