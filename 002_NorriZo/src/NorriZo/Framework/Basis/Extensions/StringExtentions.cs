@@ -1,5 +1,4 @@
 using NorriZo.Framework.Encryption;
-using Support;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -162,7 +161,7 @@ namespace NorriZo.Framework.Basis.Extensions
                 offset = 1;
             }
 
-            PasswordKey r = new PasswordKey(iPassword);
+            Random r = new Random(iPassword);
             sReturn = "";
 
             for (i = 0; i < s.Length; i++)
