@@ -489,7 +489,7 @@ namespace NorriZo
         }
 
         /// <summary>
-        /// Takes the text path from parameter 1002 and adds a trailing backslash when it is
+        /// Takes the text path from parameter P_DP_TEXTPATH and adds a trailing backslash when it is
         /// missing. Matter numbers with fewer than 8 digits give an empty string.
         /// </summary>
         public static string GetPhantasyTextFolder(int iMatterNr, int iLocation)
@@ -500,7 +500,7 @@ namespace NorriZo
 
             aktNr = MatterNrIntToStr(iMatterNr);
             p_l = 255;
-            GetParamString(1002, sB, ref p_l);
+            GetParamString((int)PhantasyWrapperConstants.ParamCode.P_DP_TEXTPATH, sB, ref p_l);
             var sTpath = sB.ToString();
             // The check uses the text read before the append, so the backslash is added only once.
             if (sTpath.Substring(sTpath.Length - 1) != "\\") sB.Append("\\");
@@ -521,9 +521,9 @@ namespace NorriZo
         /// </summary>
         public static bool LoginPhantasy()
         {
-            int a = 0;
-            int ba = 0;
-            return Login(0, ref a, ref ba, 0);
+            int iUser = 0;
+            int iLocation = 0;
+            return Login(0, ref iUser, ref iLocation, 0);
         }
 
         public static void LogoffPhantasy()
@@ -675,11 +675,11 @@ namespace NorriZo
             StringBuilder sAnzTitel = new StringBuilder(255);
             StringBuilder sAnzMassnahmen = new StringBuilder(255);
             StringBuilder sAnzZinsStaffeln = new StringBuilder(255);
-            int strResult;
+            int iFoko;
             StringBuilder sTageszins = new StringBuilder(255);
             string sMatterNr = null;
             MatterIntToStr(iMatterNr, iLocation, ref sMatterNr);
-            strResult = GetFoko(sMatterNr, iSubAccount, "", -1, dtCalculation.ToString("dd.MM.yyyy"), 1, sTageszins, sAnzBuchungen, sAnzFordAufst, sAnzTitel, sAnzMassnahmen, sAnzZinsStaffeln);
+            iFoko = GetFoko(sMatterNr, iSubAccount, "", -1, dtCalculation.ToString("dd.MM.yyyy"), 1, sTageszins, sAnzBuchungen, sAnzFordAufst, sAnzTitel, sAnzMassnahmen, sAnzZinsStaffeln);
             // An empty or zero result makes the code set the flag on the special subject line for
             // this matter and sub account. A failure there is turned into a not-found exception
             // naming the matter.
@@ -699,7 +699,7 @@ namespace NorriZo
                     throw new Exception("Foko mit Aktennummer " + sMatterNr + "unterkonto " + iSubAccount.ToString() + " nicht gefunden");
                 }
             }
-            ReleaseFoko(strResult);
+            ReleaseFoko(iFoko);
         }
 
         /// <summary>
@@ -1760,9 +1760,9 @@ namespace NorriZo
                 datum = "";
                 nf = "";
                 zins = insgesammt = haupt = haupt_sum = haupt_zins = nbz = nb = nbs = 0.0;
-                // Every output row has 13 columns, laid out as in FokoDataRow. Columns that are
+                // Every output row has RowLength columns, laid out as in FokoDataRow. Columns that are
                 // never set stay null.
-                str[j] = new string[13];
+                str[j] = new string[(int)FokoDataRow.RowLength];
                 ReadFokoZeile(iFoko, i, ref row, ref sBuchungstext, ref brt, ref datum, ref sBuchungsart, ref zins, ref insgesammt, ref haupt, ref haupt_sum, ref haupt_zins, ref nbz, ref nb, ref nf, ref nbs, ref akt);
                 if (row != -2)
                 {
@@ -1776,17 +1776,17 @@ namespace NorriZo
                 }
                 if (row == -2)
                 {
-                    str[j][2] = sBuchungstext;
-                    str[j][5] = haupt_zins.ToString("0.00");
-                    str[j][7] = insgesammt.ToString("0.00");
-                    str[j][8] = haupt.ToString("0.00");
-                    // Column 9 of the opening row is the interest accrued on principal and on
+                    str[j][(int)FokoDataRow.Buchungsart] = sBuchungstext;
+                    str[j][(int)FokoDataRow.unverzinslicheKosten] = haupt_zins.ToString("0.00");
+                    str[j][(int)FokoDataRow.ZinsenAufHF] = insgesammt.ToString("0.00");
+                    str[j][(int)FokoDataRow.Hauptforderung] = haupt.ToString("0.00");
+                    // The Betrag column of the opening row is the interest accrued on principal and on
                     // secondary claims since the last totals. Those are still zero on the first
                     // pass.
-                    str[j][9] = (insgesammt - lastInsgesammt + (nbz - lastNbz)).ToString("0.00");
-                    str[j][6] = nb.ToString("0.00");
-                    str[j][4] = nbz.ToString("0.00");
-                    str[j][10] = nbs.ToString("0.00");
+                    str[j][(int)FokoDataRow.Betrag] = (insgesammt - lastInsgesammt + (nbz - lastNbz)).ToString("0.00");
+                    str[j][(int)FokoDataRow.verzinzlicheKosten] = nb.ToString("0.00");
+                    str[j][(int)FokoDataRow.KZins] = nbz.ToString("0.00");
+                    str[j][(int)FokoDataRow.ZinsDisk] = nbs.ToString("0.00");
                     double nextrow = haupt_sum;
                     int y = i + 1;
                     for (; y <= iAnzBuchungen; y++)
@@ -1803,8 +1803,8 @@ namespace NorriZo
                             {
                                 break;
                             }
-                            str[j][1] = datum;
-                            str[j][3] = "Forderungserfassung " + str[j][1];
+                            str[j][(int)FokoDataRow.Datum] = datum;
+                            str[j][(int)FokoDataRow.Buchungstext] = "Forderungserfassung " + str[j][(int)FokoDataRow.Datum];
                             break;
                         }
                     }
@@ -1812,23 +1812,23 @@ namespace NorriZo
                     // row was the last one.
                     if (y > iAnzBuchungen)
                     {
-                        str[j][1] = dtCalculation.ToString("dd.MM.yyyy");
-                        str[j][3] = "Forderungserfassung " + str[j][1];
+                        str[j][(int)FokoDataRow.Datum] = dtCalculation.ToString("dd.MM.yyyy");
+                        str[j][(int)FokoDataRow.Buchungstext] = "Forderungserfassung " + str[j][(int)FokoDataRow.Datum];
                     }
                     i = y - 1;
                 }
                 else if (row >= 20 && row < 90)
                 {
-                    str[j][0] = brt.ToString();
-                    str[j][1] = datum;
-                    str[j][2] = sBuchungstext;
-                    str[j][3] = nf;
-                    str[j][5] = haupt_zins.ToString("0.00");
-                    str[j][7] = insgesammt.ToString("0.00");
-                    str[j][6] = nb.ToString("0.00");
-                    str[j][4] = nbz.ToString("0.00");
-                    str[j][9] = (zins * -1.0).ToString("0.00");
-                    str[j][8] = haupt.ToString("0.00");
+                    str[j][(int)FokoDataRow.BuchNr] = brt.ToString();
+                    str[j][(int)FokoDataRow.Datum] = datum;
+                    str[j][(int)FokoDataRow.Buchungsart] = sBuchungstext;
+                    str[j][(int)FokoDataRow.Buchungstext] = nf;
+                    str[j][(int)FokoDataRow.unverzinslicheKosten] = haupt_zins.ToString("0.00");
+                    str[j][(int)FokoDataRow.ZinsenAufHF] = insgesammt.ToString("0.00");
+                    str[j][(int)FokoDataRow.verzinzlicheKosten] = nb.ToString("0.00");
+                    str[j][(int)FokoDataRow.KZins] = nbz.ToString("0.00");
+                    str[j][(int)FokoDataRow.Betrag] = (zins * -1.0).ToString("0.00");
+                    str[j][(int)FokoDataRow.Hauptforderung] = haupt.ToString("0.00");
                     int y = i + 1;
                     // j is moved on before the allocation rows, so the payment row stays at its
                     // index and each allocation row gets its own entry.
@@ -1866,7 +1866,7 @@ namespace NorriZo
                         nf = "";
                         double lastHauptSum = haupt_sum;
                         zins = insgesammt = haupt = haupt_sum = haupt_zins = nbz = nb = nbs = 0.0;
-                        str[j] = new string[13];
+                        str[j] = new string[(int)FokoDataRow.RowLength];
                         ReadFokoZeile(iFoko, y, ref row, ref sBuchungstext, ref brt, ref datum, ref sBuchungsart, ref zins, ref insgesammt, ref haupt, ref haupt_sum, ref haupt_zins, ref nbz, ref nb, ref nf, ref nbs, ref akt);
                         if (lastHauptZins < haupt_zins && zins > 0.0)
                         {
@@ -1875,38 +1875,38 @@ namespace NorriZo
                         // The default text and amount apply when no running total changed. The
                         // branches below replace them with the difference of the first total that
                         // moved.
-                        str[j][3] = "Zahlung auf NF" + nf;
-                        str[j][9] = (zins * -1.0).ToString("0.00");
+                        str[j][(int)FokoDataRow.Buchungstext] = "Zahlung auf NF" + nf;
+                        str[j][(int)FokoDataRow.Betrag] = (zins * -1.0).ToString("0.00");
                         if (lastInsgesammt != insgesammt)
                         {
-                            str[j][3] = "Zahlung auf eingangsgebührenFG" + nf;
-                            str[j][9] = (insgesammt - lastInsgesammt).ToString("0.00");
+                            str[j][(int)FokoDataRow.Buchungstext] = "Zahlung auf eingangsgebührenFG" + nf;
+                            str[j][(int)FokoDataRow.Betrag] = (insgesammt - lastInsgesammt).ToString("0.00");
                             lastInsgesammt = insgesammt;
                         }
                         else if (lastHaupt != haupt)
                         {
-                            str[j][9] = (haupt - lastHaupt).ToString("0.00");
+                            str[j][(int)FokoDataRow.Betrag] = (haupt - lastHaupt).ToString("0.00");
                             lastHaupt = haupt;
                         }
                         else if (lastNb != nb)
                         {
-                            str[j][9] = (nb - lastNb).ToString("0.00");
+                            str[j][(int)FokoDataRow.Betrag] = (nb - lastNb).ToString("0.00");
                             lastNb = nb;
                         }
                         else if (lastHauptZins != haupt_zins)
                         {
-                            str[j][9] = (haupt_zins - lastHauptZins).ToString("0.00");
+                            str[j][(int)FokoDataRow.Betrag] = (haupt_zins - lastHauptZins).ToString("0.00");
                             lastHauptZins = haupt_zins;
                         }
                         else if (lastNbz != nbz)
                         {
-                            str[j][9] = (nbz - lastNbz).ToString("0.00");
-                            str[j][3] = "Zahlung auf eingangsgebührenFG" + nf;
+                            str[j][(int)FokoDataRow.Betrag] = (nbz - lastNbz).ToString("0.00");
+                            str[j][(int)FokoDataRow.Buchungstext] = "Zahlung auf eingangsgebührenFG" + nf;
                             lastNbz = nbz;
                         }
                         else if (haupt_sum != lastHauptSum)
                         {
-                            str[j][9] = (haupt_sum - lastHauptSum).ToString("0.00");
+                            str[j][(int)FokoDataRow.Betrag] = (haupt_sum - lastHauptSum).ToString("0.00");
                         }
                         y++;
                         j++;
@@ -1920,16 +1920,16 @@ namespace NorriZo
                 {
                     // Bookings that are neither opening data nor payments are copied as read, with
                     // their zins value unsigned.
-                    str[j][0] = brt.ToString();
-                    str[j][1] = datum;
-                    str[j][2] = sBuchungstext;
-                    str[j][3] = nf;
-                    str[j][9] = zins.ToString("0.00");
-                    str[j][6] = nb.ToString("0.00");
-                    str[j][4] = nbz.ToString("0.00");
-                    str[j][5] = haupt_zins.ToString("0.00");
-                    str[j][7] = insgesammt.ToString("0.00");
-                    str[j][8] = haupt.ToString("0.00");
+                    str[j][(int)FokoDataRow.BuchNr] = brt.ToString();
+                    str[j][(int)FokoDataRow.Datum] = datum;
+                    str[j][(int)FokoDataRow.Buchungsart] = sBuchungstext;
+                    str[j][(int)FokoDataRow.Buchungstext] = nf;
+                    str[j][(int)FokoDataRow.Betrag] = zins.ToString("0.00");
+                    str[j][(int)FokoDataRow.verzinzlicheKosten] = nb.ToString("0.00");
+                    str[j][(int)FokoDataRow.KZins] = nbz.ToString("0.00");
+                    str[j][(int)FokoDataRow.unverzinslicheKosten] = haupt_zins.ToString("0.00");
+                    str[j][(int)FokoDataRow.ZinsenAufHF] = insgesammt.ToString("0.00");
+                    str[j][(int)FokoDataRow.Hauptforderung] = haupt.ToString("0.00");
                 }
                 ReadFokoZeile(iFoko, i, ref row, ref sBuchungstext, ref brt, ref datum, ref sBuchungsart, ref zins, ref insgesammt, ref haupt, ref haupt_sum, ref haupt_zins, ref nbz, ref nb, ref nf, ref nbs, ref akt);
                 lastInsgesammt = insgesammt;
