@@ -1,8 +1,7 @@
 namespace NorriZo
 {
   [System.Diagnostics.DebuggerNonUserCode]
-  public sealed class
-  PhantasyWrapperConstants
+  public sealed class PhantasyWrapperConstants
   {
     [System.Diagnostics.DebuggerNonUserCode]
     public PhantasyWrapperConstants()
@@ -11,17 +10,17 @@ namespace NorriZo
     public enum ParamCode : int
     {
       /// <summary>
-      /// DiE PhAnTaSy-DaTeN
+      /// Die Phantasy-Daten
       /// </summary>
       P_DP = 1000,
 
       /// <summary>
-      /// Btrieve-PhAnTaSy-Datenverzeichnis
+      /// Btrieve-Phantasy-Datenverzeichnis
       /// </summary>
       P_DP_BTRPATH = 1001,
 
       /// <summary>
-      /// Text-PhAnTaSy-Datenverzeichnis (Originaldateien)
+      /// Text-Phantasy-Datenverzeichnis (Originaldateien)
       /// </summary>
       P_DP_TEXTPATH = 1002,
 
@@ -68,12 +67,12 @@ namespace NorriZo
 
 
       /// <summary>
-      /// DiE ProGrAmM-Pfade
+      /// Die Programm-Pfade
       /// </summary>
       P_PP_PHANTASY = 2000,
 
       /// <summary>
-      /// PhAnTaSy-Programmdatenverzeichnis
+      /// Phantasy-Programmdatenverzeichnis
       /// </summary>
       P_PP_PHANTASY_EXEPATH = 2001,
 
@@ -84,7 +83,7 @@ namespace NorriZo
 
 
       /// <summary>
-      /// Verzeichnis für PhAnTaSy-Formulare
+      /// Verzeichnis für Phantasy-Formulare
       /// </summary>
       P_PP_PHANTASY_FORMULAR = 2003,
 
@@ -98,7 +97,7 @@ namespace NorriZo
       P_PP_KRBASIS = 2051,
 
       /// <summary>
-      /// DiE sYsTeM-pFaDe
+      /// Die System-Pfade
       /// </summary>
       P_CP_PHANTASY = 2250,
       P_CP_PHANTASY_STDDAT = 2251,
@@ -126,23 +125,23 @@ namespace NorriZo
       P_CP_PHANTASY_TRAFO40 = 2256,
 
       /// <summary>
-      /// eigene Scriptverzeichnis PhAnTaSy
+      /// eigene Scriptverzeichnis Phantasy
       /// </summary>
       P_CP_PHANTASY_AKR = 2257,
 
       /// <summary>
-      /// eigene Scriptverzeichnis PhAnTaSy
+      /// eigene Scriptverzeichnis Phantasy
       /// </summary>
       P_CP_PHANTASY_SKR = 2257,
       P_CP_PHANTASY_DB_TEMPLATES = 2258,
 
       /// <summary>
-      /// DiE ALLGEMEINE Standard-PROTOKOLLDaTeN
+      /// Die allgemeinen Standard-Protokolldaten
       /// </summary>
       P_LOGP_PHANTASY = 2500,
 
       /// <summary>
-      /// DiE DATEIEN, DIE jeder NutzEr selbst FestLegEN kann
+      /// Die Dateien, die jeder Nutzer selbst festlegen kann
       /// </summary>
       P_LOGP_LPHANTASY = 2525,
 
@@ -172,7 +171,7 @@ namespace NorriZo
       P_LP_WINPLZ_PATH = 3004,
 
       /// <summary>
-      /// lokale PhAnTaSy-Daten?
+      /// lokale Phantasy-Daten?
       /// </summary>
       P_LP_USE_BTRIEVE_SERVER = 3005,
 
@@ -208,7 +207,7 @@ namespace NorriZo
       P_DPP_DMS_BEREICHID = 4102,
 
       /// <summary>
-      /// UPDate-Parameter
+      /// Update-Parameter
       /// </summary>
       P_UPD_REGSUBKEY_TO_USE = 5001,
       P_UPD_AKTIVE_AKTE = 5002,
@@ -256,7 +255,7 @@ namespace NorriZo
       P_UPD_KLD_FINDFREE_WHAT = 5105,
 
       /// <summary>
-      /// USER-PARAMeter
+      /// User-Parameter
       /// </summary>
       P_UP_KLD_TEILUNG_STUNDE = 6001,
       P_UP_KLD_TEILUNG_MINUTE = 6002,
