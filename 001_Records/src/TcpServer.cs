@@ -214,7 +214,7 @@ public class TcpServer
             }
             catch (Exception ex)
             {
-                DialogResult dr = MessageBox.Show(ex.Message);
+                MessageBox.Show(ex.Message);
             }
 
             if (!CheckLicense)
@@ -377,7 +377,7 @@ public class TcpServer
         if (!string.IsNullOrEmpty(strDMSMappingLw))
         {
             ProcessStartInfo psiStart = new ProcessStartInfo(strDMSMappingLw);
-            Process p = Process.Start(psiStart);
+            Process.Start(psiStart);
         }
 
         NorriZo.PhantasyWrapper.LoginPhantasy();
@@ -390,7 +390,7 @@ public class TcpServer
 
         //Create AkteDatenClass Object
         Akte.AkteDatenClass pAkten = new Akte.AkteDatenClass();
-        int retVal = pAkten.GetAkte(null);
+        pAkten.GetAkte(null);
 
         int registerNumberOnTerminalSession = -1;
         int standortONoOnTerminalSession = -1;
@@ -752,16 +752,16 @@ public class TcpServer
                                 for (int i = 0; i < fs.Length; i++)
                                 {
                                     int val = fs.ReadByte();
-                                    int parity1 = val / 16;
-                                    int parity2 = val % 16;
-                                    if (parity1 < 10)
-                                        rfile += parity1.ToString();
+                                    int highNibble = val / 16;
+                                    int lowNibble = val % 16;
+                                    if (highNibble < 10)
+                                        rfile += highNibble.ToString();
                                     else
-                                        rfile += ((char)(parity1 + 55)).ToString();
-                                    if (parity2 < 10)
-                                        rfile += parity2.ToString();
+                                        rfile += ((char)(highNibble + 55)).ToString();
+                                    if (lowNibble < 10)
+                                        rfile += lowNibble.ToString();
                                     else
-                                        rfile += ((char)(parity2 + 55)).ToString();
+                                        rfile += ((char)(lowNibble + 55)).ToString();
                                 }
                                 fs.Close();
                                 WriteStringToStream(ref stream, rfile, GetCurrentConvMethod(registerNumberOnTerminalSession));
@@ -1235,7 +1235,7 @@ public class TcpServer
         StreamReader sr = new StreamReader(filePath);
         Byte[] bytes = new byte[sr.BaseStream.Length];
         int fSize = (int)sr.BaseStream.Length;
-        int filecnt = sr.BaseStream.Read(bytes, 0, fSize);
+        sr.BaseStream.Read(bytes, 0, fSize);
         StringBuilder strBuf = new StringBuilder(fSize * 2);
         foreach (Byte b in bytes)
         {
@@ -1251,7 +1251,7 @@ public class TcpServer
         StreamReader sr = new StreamReader(filePath);
         Byte[] bytes = new byte[sr.BaseStream.Length];
         int fSize = (int)sr.BaseStream.Length;
-        int filecnt = sr.BaseStream.Read(bytes, 0, fSize);
+        sr.BaseStream.Read(bytes, 0, fSize);
         StringBuilder strBuf = new StringBuilder(fSize * 2);
         foreach (Byte b in bytes)
         {
@@ -1278,7 +1278,7 @@ public class TcpServer
         while (fSize - 1 - sr.BaseStream.Position >= fchunk)
         {
             bytes = new byte[fchunk];
-            int filecnt = sr.BaseStream.Read(bytes, 0, (int)fchunk);
+            sr.BaseStream.Read(bytes, 0, fchunk);
             bytes = Encryption.AES128.EncryptData(bytes, strConv);
             s.Write(bytes, 0, bytes.Length);
             WriteStringToStream(ref s, Strings.ec(18716), "");
@@ -1287,7 +1287,7 @@ public class TcpServer
         {
             fchunk = (int)(fSize - sr.BaseStream.Position);
             bytes = new byte[fchunk];
-            int filecnt = sr.BaseStream.Read(bytes, 0, (int)fchunk);
+            sr.BaseStream.Read(bytes, 0, fchunk);
             bytes = Encryption.AES128.EncryptData(bytes, strConv);
             s.Write(bytes, 0, bytes.Length);
             WriteStringToStream(ref s, Strings.ec(18716), "");
@@ -1361,7 +1361,7 @@ public class TcpServer
         }
         catch (Exception)
         {
-            System.Windows.Forms.DialogResult dr = System.Windows.Forms.MessageBox.Show(Strings.ec(19070));
+            System.Windows.Forms.MessageBox.Show(Strings.ec(19070));
         }
 
         if (success == 0)
@@ -1375,9 +1375,9 @@ public class TcpServer
     /// Receive a complete message, which is send by telegrams.
     /// </summary>
     /// <param name="s"></param>
-    /// <param name="stringSize"></param>
+    /// <param name="registerNr">Register number of the client, whose key decodes the telegrams.</param>
     /// <returns>Message as string.</returns>
-    string ReceiveMassageFromClient(NetworkStream s, int stringSize)
+    string ReceiveMessageFromClient(NetworkStream s, int registerNr)
     {
 
         StringBuilder x = new StringBuilder("");
@@ -1405,7 +1405,7 @@ public class TcpServer
                 }
 
                 // convert content of received data to string
-                stmpResponse = Extensions.Extensions.ToString(responseHexArray, responseCount, GetCurrentConvMethod(stringSize));
+                stmpResponse = Extensions.Extensions.ToString(responseHexArray, responseCount, GetCurrentConvMethod(registerNr));
 
                 // Fill request-string to complete the request
                 if (stmpResponse.StartsWith(Strings.ec(19157)))
@@ -1413,7 +1413,7 @@ public class TcpServer
                     stmpResponse = stmpResponse.Substring(8, stmpResponse.Length - 8);
                     x.Append(stmpResponse);
 
-                    WriteStringToStream(ref s, Strings.ec(19172), GetCurrentConvMethod(stringSize));
+                    WriteStringToStream(ref s, Strings.ec(19172), GetCurrentConvMethod(registerNr));
 
                     continue;
                 }

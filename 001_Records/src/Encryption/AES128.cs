@@ -10,7 +10,7 @@ namespace Encryption
 
         public static string EncryptString(string plainSourceStringToEncrypt, string passPhrase)
         {
-            using (var aesAlg = NewRijndaelManaged(System.Text.Encoding.Default.GetBytes(passPhrase)))
+            using (var aesAlg = NewAesProvider(System.Text.Encoding.Default.GetBytes(passPhrase)))
             {
                 //convert the string into an array of bytes so that the encryption 
                 //function can work with it
@@ -43,7 +43,7 @@ namespace Encryption
         }
         public static string DecryptString(string base64StringToDecrypt, string passphrase)
         {
-            using (var aesAlg = NewRijndaelManaged(System.Text.Encoding.Default.GetBytes(passphrase)))
+            using (var aesAlg = NewAesProvider(System.Text.Encoding.Default.GetBytes(passphrase)))
             {
                 //convert the base64 encoded string into bytes
                 byte[] encryptedBytes = Convert.FromBase64String(base64StringToDecrypt);
@@ -68,7 +68,7 @@ namespace Encryption
 
         public static byte[] EncryptData(byte[] sourceBytes, string passPhrase)
         {
-            using (var aesAlg = NewRijndaelManaged(System.Text.Encoding.Default.GetBytes(passPhrase)))
+            using (var aesAlg = NewAesProvider(System.Text.Encoding.Default.GetBytes(passPhrase)))
             {
                 //create an encryptor
                 ICryptoTransform encryptor = aesAlg.CreateEncryptor();
@@ -95,7 +95,7 @@ namespace Encryption
 
         public static byte[] DecryptData(byte[] RawBytes, string passphrase)
         {
-            using (var aesAlg = NewRijndaelManaged(System.Text.Encoding.Default.GetBytes(passphrase)))
+            using (var aesAlg = NewAesProvider(System.Text.Encoding.Default.GetBytes(passphrase)))
             {
                 //create a decryptor
                 ICryptoTransform decryptor = aesAlg.CreateDecryptor();
@@ -122,7 +122,7 @@ namespace Encryption
             }
         }
 
-        private static AesCryptoServiceProvider NewRijndaelManaged(byte[] salt)
+        private static AesCryptoServiceProvider NewAesProvider(byte[] passPhrase)
         {
             var aesAlg = new AesCryptoServiceProvider();
             aesAlg.BlockSize = 128;
@@ -133,21 +133,17 @@ namespace Encryption
             aesAlg.IV = new byte[16];
             
 
-            var key = DeriveKeyFromPassword(salt, aesAlg);
+            var key = DeriveKeyFromPassword(passPhrase, aesAlg);
             aesAlg.Key = key;
             return aesAlg;
         }
 
         private static byte[] DeriveKeyFromPassword(byte[] password, SymmetricAlgorithm algorithm)
         {
-            
-            var salt = password;
-
-            var saltBytes = salt;
             var holder = new System.Collections.Generic.List<byte>();
             for (int i = 0; i < algorithm.LegalKeySizes[0].MinSize; i += 8)
             {
-                holder.Add(saltBytes[(i / 8) % saltBytes.Length]);
+                holder.Add(password[(i / 8) % password.Length]);
             }
             byte[] retVal = holder.ToArray();
             return retVal;
