@@ -119,12 +119,11 @@ namespace NorriZo.Framework.Encryption
 
         private static byte[] ArrayFromKey(byte[] keyBytes, SymmetricAlgorithm aesProvider)
         {
-            byte[] keyStrBytes = keyBytes;
             var tmpKeyByteArray = new List<byte>();
 
             for (int i = 0; i < aesProvider.LegalKeySizes[0].MinSize; i = i + 8)
             {
-                tmpKeyByteArray.Add(keyStrBytes[(i / 8) % keyStrBytes.Length]);
+                tmpKeyByteArray.Add(keyBytes[(i / 8) % keyBytes.Length]);
             }
             var keyByteArray = tmpKeyByteArray.ToArray();
             return keyByteArray;

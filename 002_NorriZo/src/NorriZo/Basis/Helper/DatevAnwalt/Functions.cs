@@ -34,21 +34,12 @@ namespace NorriZo.Basis.Helper.DatevAnwalt
             // Case number and branch are formatted in as integers, so they cannot close the
             // surrounding SQL.
             sql = String.Format(sql, akten_Nr, akten_SO);
-            _beteiligtenList = new List<Beteiligter>();
 
             DataTable dtBeteiligte = anwaltDb.GetSqlAsDataTable(sql, "beteiligte");
             foreach (DataRow row in dtBeteiligte.Rows)
             {
-                try
-                {
-                    // A null BetNr or BetRolle makes the cast throw, and the rethrow aborts the
-                    // whole list.
-                    _beteiligtenList.Add(new Beteiligter((int)row["BetNr"], (int)row["BetRolle"], akten_Nr, akten_SO, anwaltDb) { BetArtKurz = row["BezeichnungS"].ToString(), BetArtLang = row["BezeichnungR"].ToString() });
-                }
-                catch
-                {
-                    throw;
-                }
+                // A null BetNr or BetRolle makes the cast throw, which aborts the whole list.
+                _beteiligtenList.Add(new Beteiligter((int)row["BetNr"], (int)row["BetRolle"], akten_Nr, akten_SO, anwaltDb) { BetArtKurz = row["BezeichnungS"].ToString(), BetArtLang = row["BezeichnungR"].ToString() });
             }
             return _beteiligtenList;
         }

@@ -210,7 +210,7 @@ namespace NorriZo.Framework.Basis.Connector
 			{
 				txt += @"AppData-Path: " + Application.LocalUserAppDataPath + Environment.NewLine;
 				txt += @"Friendly AppDomain Name: " + AppDomain.CurrentDomain.FriendlyName + Environment.NewLine;
-				DirectoryInfo di = Directory.CreateDirectory(Application.LocalUserAppDataPath);
+				Directory.CreateDirectory(Application.LocalUserAppDataPath);
 
 				string configPath = "";
 				string srcPath = "";
@@ -231,7 +231,7 @@ namespace NorriZo.Framework.Basis.Connector
 				}
 				else
 				{
-					DirectoryInfo diTemp = Directory.CreateDirectory(Application.LocalUserAppDataPath);
+					Directory.CreateDirectory(Application.LocalUserAppDataPath);
 
 					// DatevApplication uses the same substring rule for Setup.Name, so the two
 					// must stay in step.

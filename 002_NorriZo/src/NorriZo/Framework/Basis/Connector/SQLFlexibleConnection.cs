@@ -31,9 +31,7 @@ namespace NorriZo.Framework.Basis.Connector
                 // Assigning the string opens a test connection at once, so a malformed string or an
                 // unreachable server throws here, including from the constructor.
                 _ConnectionString = value;
-                SqlConnection connection = openConnection();
-                connection.Dispose();
-                
+                openConnection().Dispose();
             }
         }
 
@@ -45,14 +43,7 @@ namespace NorriZo.Framework.Basis.Connector
         {
             SqlConnection connection = new SqlConnection();
             connection.ConnectionString = ConnectionString;
-            try
-            {
-                connection.Open();
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            connection.Open();
 
             return connection;
         }
@@ -72,16 +63,10 @@ namespace NorriZo.Framework.Basis.Connector
                     // The adapter runs the SQL through its own select command on the open
                     // connection, so the command timeout set above does not apply to this query.
                     SqlDataAdapter adapter = new SqlDataAdapter(sql, connection);
-                    int row = adapter.Fill(m_tbl);
+                    adapter.Fill(m_tbl);
                     // Without a TableName the table keeps the name DataTable gives it.
-                    switch (TableName != null)
-                    {
-                        case true:
-                            m_tbl.TableName = TableName;
-                            break;
-                        default:
-                            break;
-                    }
+                    if (TableName != null)
+                        m_tbl.TableName = TableName;
                     return m_tbl;
                 }
             }
@@ -100,13 +85,9 @@ namespace NorriZo.Framework.Basis.Connector
                     // null, while a NULL value gives DBNull, which is not null and is turned into
                     // text.
                     object returnValue = cmd.ExecuteScalar();
-                    switch (returnValue != null)
-                    {
-                        case true:
-                            return returnValue.ToString();
-                        default:
-                            return null;
-                    }
+                    if (returnValue != null)
+                        return returnValue.ToString();
+                    return null;
                 }
             }
         }
@@ -122,9 +103,7 @@ namespace NorriZo.Framework.Basis.Connector
                 cmd.CommandTimeout = 0;
                 cmd.Connection = connection;
                 cmd.CommandText = sql;
-                int returnValue = cmd.ExecuteNonQuery();
-
-                return returnValue;
+                return cmd.ExecuteNonQuery();
             }
         }
         /// <summary>
@@ -135,14 +114,9 @@ namespace NorriZo.Framework.Basis.Connector
         {
             // Skip Empty Lines
 
-            switch (sql.Where(c => !string.IsNullOrWhiteSpace(c)).Count() > 0)
-            {
-                case true:
-                    sql = sql.Where(c => !string.IsNullOrWhiteSpace(c)).ToList();
-                    break;
-                default:
-                    return;
-            }
+            if (sql.Where(c => !string.IsNullOrWhiteSpace(c)).Count() == 0)
+                return;
+            sql = sql.Where(c => !string.IsNullOrWhiteSpace(c)).ToList();
 
             // Start Transaction
 
@@ -159,7 +133,7 @@ namespace NorriZo.Framework.Basis.Connector
                         using (SqlCommand cmd = new SqlCommand(command, connection, transaction))
                         {
                             cmd.CommandTimeout = 0;
-                            int returnValue = cmd.ExecuteNonQuery();
+                            cmd.ExecuteNonQuery();
                         }
                     }
                     // Commit is reached only after every statement succeeded; any failure rolls
@@ -187,15 +161,13 @@ namespace NorriZo.Framework.Basis.Connector
                 cmd.CommandText = sql;
 
                 object returnValue = cmd.ExecuteScalar();
-                switch (returnValue != null)
+                if (returnValue != null)
                 {
-                    case true:
-                        // A bigint result is cast to int in an unchecked context, so values
-                        // outside the int range wrap around.
-                        return returnValue.GetType().Name == "Int32" ? (int)returnValue : returnValue.GetType().Name == "Int64" ? (int)(Int64)returnValue : (int)returnValue;
-                    default:
-                        return 0;
+                    // A bigint result is cast to int in an unchecked context, so values outside
+                    // the int range wrap around.
+                    return returnValue.GetType().Name == "Int32" ? (int)returnValue : returnValue.GetType().Name == "Int64" ? (int)(Int64)returnValue : (int)returnValue;
                 }
+                return 0;
             }
         }
         /// <summary>
@@ -217,7 +189,6 @@ namespace NorriZo.Framework.Basis.Connector
                 }
                 using (SqlDataReader reader = command.ExecuteReader())
                 {
-                    int currentLine = 0;
                     while (reader.Read())
                     {
                         // Rows without columns are skipped.
@@ -229,7 +200,6 @@ namespace NorriZo.Framework.Basis.Connector
                             strings[i] = reader[i].ToString();
                         }
                         array.Add(strings);
-                        currentLine++;
                     }
                 }
                 return array.ToArray();
@@ -295,8 +265,7 @@ namespace NorriZo.Framework.Basis.Connector
                 cmd.CommandTimeout = 0;
                 cmd.Connection = connection;
                 cmd.CommandText = sql;
-                var returnValue = cmd.ExecuteScalar();
-                return returnValue.ToString();
+                return cmd.ExecuteScalar().ToString();
             }
         }
 

@@ -22,7 +22,7 @@ namespace NorriZo.Framework.Basis.Extensions
             // If this node was found, set the return value to true and focus on the node in question
             if (treeViewItem != null)
             {
-                var focus = treeViewItem.Focus();
+                treeViewItem.Focus();
                 return treeViewItem.IsSelected = true;
             }
             else

@@ -138,27 +138,23 @@ namespace NorriZo.Framework.Basis.Forms
             }
             catch (Exception ex)
             {
-                DialogResult result = MessageBox.Show(ex.Message, ex.Source);
+                MessageBox.Show(ex.Message, ex.Source);
             }
 
             if (available) {
                 IniReader Ini = new IniReader(IniPath + "\\ZalsalorCustomDB.ini");
-                DirectoryInfo tmp = System.IO.Directory.CreateDirectory(Ini.Filename.Substring(0, Ini.Filename.LastIndexOf("\\")));
+                System.IO.Directory.CreateDirectory(Ini.Filename.Substring(0, Ini.Filename.LastIndexOf("\\")));
                 Ini.Section = "PARAMETER";
                 foreach (Control item in this.Controls)
                 {
                     if (item is TextBox)
                     {
-                        var Name = (item as TextBox).Name;
-                        var Value = (item as TextBox).Text;
-                        Ini.Write(Name, Value.EncryptAES128("KSC-7"));
+                        Ini.Write((item as TextBox).Name, (item as TextBox).Text.EncryptAES128("KSC-7"));
                     }
 
                     if (item is CheckBox)
                     {
-                        var Name = (item as CheckBox).Name;
-                        var Value = (item as CheckBox).Checked.ToString();
-                        Ini.Write(Name, Value.EncryptAES128("KSC-7"));
+                        Ini.Write((item as CheckBox).Name, (item as CheckBox).Checked.ToString().EncryptAES128("KSC-7"));
                     }
                 }
 

@@ -154,7 +154,7 @@ namespace NorriZo.Framework.Basis.Forms
             }
             catch
             { 
-                DialogResult result = MessageBox.Show(
+                MessageBox.Show(
                     "Die Hilfedatei für dieses Programm konnte nicht geöffnet werden.",
                     AssemblyProduct,
                     MessageBoxButtons.OK,
@@ -169,7 +169,7 @@ namespace NorriZo.Framework.Basis.Forms
             }
             catch
             {
-                DialogResult result = MessageBox.Show(
+                MessageBox.Show(
                     "Die Hilfedatei für das Framework konnte nicht geöffnet werden.",
                     AssemblyProduct,
                     MessageBoxButtons.OK,
@@ -222,11 +222,11 @@ namespace NorriZo.Framework.Basis.Forms
             try
             {
                 using FormUpdateNews news = new FormUpdateNews();
-                DialogResult result = news.ShowDialog();
+                news.ShowDialog();
             }
             catch (Exception ex)
             {
-                var dialogResult = MessageBox.Show(ex.Message, "Fehler bei der Update-Prüfung");
+                MessageBox.Show(ex.Message, "Fehler bei der Update-Prüfung");
             }
         }
 

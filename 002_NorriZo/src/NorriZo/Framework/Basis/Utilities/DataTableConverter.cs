@@ -68,7 +68,7 @@ namespace NorriZo.Framework.Basis.Utilities
 			{
 				if (!dt.Columns.Contains(pi.Name) && pi.PropertyType == typeof(string))
 				{
-					DataColumn col = dt.Columns.Add(pi.Name);
+					dt.Columns.Add(pi.Name);
 				}
 			}
 		}

@@ -69,7 +69,7 @@ namespace NorriZo.Framework.Basis.Utilities
                             w.WriteStartElement("Item");
 
                             w.WriteAttributeString("Check", item.Checked.ToString());
-                            w.WriteAttributeString("Content", item.Text.ToString());
+                            w.WriteAttributeString("Content", item.Text);
 
                             // The count is stored so restore can create enough empty subitems
                             // before filling them by index.
@@ -325,7 +325,7 @@ namespace NorriZo.Framework.Basis.Utilities
 
                             if (addItem)
                             {
-                                ListViewItem li = lv.Items.Add(lvi);
+                                lv.Items.Add(lvi);
                             }
                         }
                         break;
@@ -348,7 +348,7 @@ namespace NorriZo.Framework.Basis.Utilities
 							// Adds as many rows as were saved. Cells are then addressed by their
 							// saved row index and column name, so every saved column name must
 							// still exist in the grid.
-							int rowN = dgv.Rows.Add(xmlNode.Attributes["cols"].InnerText.ToString().ToInt32(0));
+							dgv.Rows.Add(xmlNode.Attributes["cols"].InnerText.ToInt32(0));
                             foreach (XmlNode rowNode in xmlNode.ChildNodes)
                             {
                                 if (rowNode.Name != "Row")

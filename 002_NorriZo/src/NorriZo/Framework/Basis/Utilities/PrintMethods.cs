@@ -29,19 +29,15 @@ namespace NorriZo.Framework.Basis.Utilities
 
                 if (bRunning && !p.HasExited)
                 {
-                    Boolean bInputIdle = p.WaitForInputIdle(25000);
+                    p.WaitForInputIdle(25000);
                 }
                 for (int i = 1; bKilled && i <= 20; i++)
                 {
                     Thread.Sleep(500);
-                    Boolean bExit = p.HasExited;
-                    if (!bExit)
+                    if (!p.HasExited)
                         bKilled = !p.CloseMainWindow();
                     else
-                    {
-                        if (bExit == true)
-                            bKilled = false;
-                    }
+                        bKilled = false;
                 }
                 if (bKilled && !p.HasExited)
                 {

@@ -24,7 +24,7 @@ namespace NorriZo.Framework.Basis.Utilities
                         if (password == null)
                             xmlRet.LoadXml(sr.ReadToEnd());
                         else
-                            xmlRet.LoadXml(sr.ReadToEnd().DecryptAES128(password)); ;
+                            xmlRet.LoadXml(sr.ReadToEnd().DecryptAES128(password));
                     }
                 }
             }
