@@ -46,8 +46,8 @@ namespace Records {
                 Category = ls[8].ToInt32(0);
                 Note = ls[9];
                 Reference = ls[10];
-                IsActive = ls[13].ToString().Equals("T");
-                IsFlagged = ls[14].ToString().Equals("T");
+                IsActive = ls[13].Equals("T");
+                IsFlagged = ls[14].Equals("T");
                 Comment = ls[15];
             }
             catch

@@ -1957,7 +1957,7 @@ namespace NorriZo
         public static int ShowAddressSelectDialog(ref int iAddressNr, ref int iLocation)
         {
             // Test Code
-            Microsoft.VisualBasic.MsgBoxResult mr = Microsoft.VisualBasic.Interaction.MsgBox("Hier öffnet sich der Adressdialog!", Microsoft.VisualBasic.MsgBoxStyle.OkOnly, null);
+            Microsoft.VisualBasic.Interaction.MsgBox("Hier öffnet sich der Adressdialog!", Microsoft.VisualBasic.MsgBoxStyle.OkOnly, null);
             iAddressNr = 1;
             iLocation = 100;
             return 1;
@@ -2044,9 +2044,8 @@ namespace NorriZo
 
                 iFokoNummer = vs1.GetFoko(sFoko, out i1, out i2, out i3, out i4, out i5, out d1);
 
-                string sFokoNr = iFokoNummer.ToString();
-                MessageBox.Show(sFokoNr);
-                int iRet = vs1.GetFokoData(iFokoNummer, 3, 0, null, out sStatus);
+                MessageBox.Show(iFokoNummer.ToString());
+                vs1.GetFokoData(iFokoNummer, 3, 0, null, out sStatus);
                 MessageBox.Show(sStatus);
             }
             catch (Exception ex)
@@ -2143,7 +2142,7 @@ namespace NorriZo
             }
             root.AppendChild(info);
             xMessage_out.AppendChild(root);
-            string Result = dat.CopyToSdd(xMessage_out.InnerXml);
+            dat.CopyToSdd(xMessage_out.InnerXml);
         }
     }
 }
