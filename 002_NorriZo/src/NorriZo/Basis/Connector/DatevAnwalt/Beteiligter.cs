@@ -8,14 +8,8 @@ namespace NorriZo.Basis.Connector.DatevAnwalt
 {
     public class Beteiligter
     {
-
-
-
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private List<Beteiligter> _Unterbeteiligte;
-
-
-
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private AdressTyp _Typ;
@@ -52,19 +46,13 @@ namespace NorriZo.Basis.Connector.DatevAnwalt
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private string _Name4;
+
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-
         private System.Guid _Adresse_Guid;
-
-
-
 
         private int _Adresse_Nr;
 
         private int _Adresse_SO;
-
-
-
 
         public Beteiligter()
         {
@@ -84,9 +72,6 @@ namespace NorriZo.Basis.Connector.DatevAnwalt
         {
             this._Adresse_Nr = adresse_Nr;
             this._Adresse_SO = adresse_SO;
-
-
-
 
             // Coalesce takes each column from santis.Adresse first and from santis.Beteiligter
             // only where the address column is NULL.
@@ -123,8 +108,6 @@ AND pt2Adr.LoeDat IS NULL
 AND NOT (pt2Adr.Nummer=59790 AND pt2Adr.SO=90)
 ";
 
-
-
             // The numbers are formatted straight into the SQL text; {0} is the address number and
             // {1} its SO.
             sql = string.Format(sql, _Adresse_Nr, _Adresse_SO);
@@ -151,9 +134,6 @@ AND NOT (pt2Adr.Nummer=59790 AND pt2Adr.SO=90)
                 // A NULL AdressenGUID leaves Guid.Empty.
                 this.Adresse_Guid = dr.IsNull("AdressenGUID") ? Guid.Empty : new Guid(dr["AdressenGUID"].ToString());
 
-
-
-
                 // Spr "R" maps to Herr and "E" to Frau; any other value, including an empty one
                 // from a NULL column, falls to Firma.
                 switch (dr["Spr"].ToString())
@@ -171,16 +151,6 @@ AND NOT (pt2Adr.Nummer=59790 AND pt2Adr.SO=90)
                             break;
                 }
             }
-
-
-
-
-
-
-
-
-
-
 
             // A party loaded as a party of the case does not load the case's parties again.
             if (!loadUnterbeteiligte)
@@ -292,23 +262,7 @@ AND Akt.SO = {1}
 
                 this.Unterbeteiligte.Add(u);
             }
-
-
-
         }
-
-
-
-
-
-
-
-
-
-
-
-
-
 
         public List<Beteiligter> Unterbeteiligte { get => _Unterbeteiligte; set => _Unterbeteiligte = value; }
         public AdressTyp Typ { get => _Typ; set => _Typ = value; }
