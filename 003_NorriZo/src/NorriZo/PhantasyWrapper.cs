@@ -2034,18 +2034,18 @@ namespace NorriZo
             {
                 string sAktennr = null, sFoko = null, sStatus = null;
                 int iFokoNummer = -1;
-                int i1 = 0, i2 = 0, i3 = 0, i4 = 0, i5 = 0;
-                double d1 = 0;
-                Foko.FokoTools vs = new Foko.FokoTools();
+                int iAnzBuchungen = 0, iAnzFordAufst = 0, iAnzTitel = 0, iAnzMassnahmen = 0, iAnzZinsStaffeln = 0;
+                double dTageszins = 0;
+                Foko.FokoTools fokoTools = new Foko.FokoTools();
 
-                Foko.FokoDaten vs1 = new Foko.FokoDaten();
+                Foko.FokoDaten fokoDaten = new Foko.FokoDaten();
                 MatterIntToStr(iRegisterNr, iStandortO, ref sAktennr);
-                sFoko = vs.FokoKeyToXML(sAktennr, iFokoNr);
+                sFoko = fokoTools.FokoKeyToXML(sAktennr, iFokoNr);
 
-                iFokoNummer = vs1.GetFoko(sFoko, out i1, out i2, out i3, out i4, out i5, out d1);
+                iFokoNummer = fokoDaten.GetFoko(sFoko, out iAnzBuchungen, out iAnzFordAufst, out iAnzTitel, out iAnzMassnahmen, out iAnzZinsStaffeln, out dTageszins);
 
                 MessageBox.Show(iFokoNummer.ToString());
-                vs1.GetFokoData(iFokoNummer, 3, 0, null, out sStatus);
+                fokoDaten.GetFokoData(iFokoNummer, 3, 0, null, out sStatus);
                 MessageBox.Show(sStatus);
             }
             catch (Exception ex)
