@@ -233,14 +233,14 @@ public class TcpServer
                 {
                     // Read Config-File
                     string sSQL = Strings.ec(19665);
-                    List<List<string>> tempPort = SQLiteConnector.GetSqlAsStringArray(sSQL, false);
-                    serverHostName = tempPort[0][0];
-                    port = Convert.ToInt32(tempPort[0][1]);
-                    requestPackageSize = Convert.ToInt32(tempPort[0][2]) * 1024;
+                    List<List<string>> serverConfig = SQLiteConnector.GetSqlAsStringArray(sSQL, false);
+                    serverHostName = serverConfig[0][0];
+                    port = Convert.ToInt32(serverConfig[0][1]);
+                    requestPackageSize = Convert.ToInt32(serverConfig[0][2]) * 1024;
 
-                    strRegistryPath = tempPort[0][3];
-                    strRemoteAppPath = tempPort[0][4];
-                    strRegPort = tempPort[0][5];
+                    strRegistryPath = serverConfig[0][3];
+                    strRemoteAppPath = serverConfig[0][4];
+                    strRegPort = serverConfig[0][5];
                 }
                 catch (Exception ex)
                 {
@@ -440,16 +440,16 @@ public class TcpServer
                 throw new Exception(Strings.ec(1801));
             }
 
-            string now = DateTime.Now.Year.ToString(Strings.ec(1878)) + DateTime.Now.Month.ToString(Strings.ec(1887)) + DateTime.Now.Day.ToString(Strings.ec(1887));
-            now += port.ToString();
-            now = Encryption.Util.CalculateSHA1(now, Encoding.Default);
+            string dailyKey = DateTime.Now.Year.ToString(Strings.ec(1878)) + DateTime.Now.Month.ToString(Strings.ec(1887)) + DateTime.Now.Day.ToString(Strings.ec(1887));
+            dailyKey += port.ToString();
+            dailyKey = Encryption.Util.CalculateSHA1(dailyKey, Encoding.Default);
 
-            string requestString = Extensions.Extensions.ToString(responseHexArray, responseCount, now);
+            string requestString = Extensions.Extensions.ToString(responseHexArray, responseCount, dailyKey);
 
 
             if (requestString.StartsWith(Strings.ec(1892)))
             {
-                requestString = Extensions.Extensions.ToString(responseHexArray, responseCount, now).Substring(11);
+                requestString = Extensions.Extensions.ToString(responseHexArray, responseCount, dailyKey).Substring(11);
                 string requestStringClient = "";
                 string clientMACAdress = "";
                 try
@@ -480,28 +480,28 @@ public class TcpServer
                 {
                     sSql = Strings.ec(2391) + DateTime.Now.ToString(Strings.ec(2675)) + Strings.ec(2708) + requestString.Replace(Strings.ec(1932), Strings.ec(2386)) + Strings.ec(2723) + clientMACAdress.Replace(Strings.ec(1932), Strings.ec(2386)) + Strings.ec(2732);
                     SQLiteConnector.ExecSQL(sSql);
-                    WriteStringToStream(ref stream, Strings.ec(2761), now);
+                    WriteStringToStream(ref stream, Strings.ec(2761), dailyKey);
                 }
                 else
                 {
-                    string sstring = Strings.ec(2901);
+                    string reply = Strings.ec(2901);
                     try
                     {
                         string tmp = Encryption.Util.CalculateSHA1(tempReg[0][5], Encoding.Default);
                         if (tempReg[0][3] == Strings.ec(2948))
                         {
-                            sstring = Strings.ec(2951);
+                            reply = Strings.ec(2951);
                         }
                         else if (tmp != requestStringClient.ToUpper())
                         {
-                            sstring = Strings.ec(3201);
-                            SQLiteConnector.InsertErrorLog(sstring);
+                            reply = Strings.ec(3201);
+                            SQLiteConnector.InsertErrorLog(reply);
                         }
                     }
                     catch
                     { }
 
-                    WriteStringToStream(ref stream, sstring, now);
+                    WriteStringToStream(ref stream, reply, dailyKey);
 
                     Interlocked.Decrement(ref requestCount);
                     stream.Close();

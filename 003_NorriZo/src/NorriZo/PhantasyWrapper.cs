@@ -494,13 +494,13 @@ namespace NorriZo
         /// </summary>
         public static string GetPhantasyTextFolder(int iMatterNr, int iLocation)
         {
-            int p_l = 0;
+            int cnBufferMax = 0;
             StringBuilder sB = new StringBuilder(255);
             string aktNr = null;
 
             aktNr = MatterNrIntToStr(iMatterNr);
-            p_l = 255;
-            GetParamString((int)PhantasyWrapperConstants.ParamCode.P_DP_TEXTPATH, sB, ref p_l);
+            cnBufferMax = 255;
+            GetParamString((int)PhantasyWrapperConstants.ParamCode.P_DP_TEXTPATH, sB, ref cnBufferMax);
             var sTpath = sB.ToString();
             // The check uses the text read before the append, so the backslash is added only once.
             if (sTpath.Substring(sTpath.Length - 1) != "\\") sB.Append("\\");
